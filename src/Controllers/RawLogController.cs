@@ -9,7 +9,6 @@ using FDMon.Helpers;
 using FDMon.Models;
 using FDMon.Parsing;
 using FDMon.Properties;
-using FDMon.Services;
 
 namespace FDMon.Controllers
 {

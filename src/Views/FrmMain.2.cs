@@ -1,8 +1,6 @@
-using DevExpress.Charts.Native;
 using DevExpress.Data;
 using DevExpress.Data.PLinq;
 using DevExpress.Utils;
-using DevExpress.Utils.Menu;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraCharts;
 using DevExpress.XtraEditors;
@@ -13,7 +11,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraTab;
-using FDMon.Enums;
 using FDMon.Parsing;
 using FDMon.Properties;
 using System;

@@ -9,7 +9,6 @@ using FDMon.Controllers;
 using FDMon.Helpers;
 using FDMon.Models;
 using FDMon.Parsing;
-using FDMon.Services;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using FDMon.Properties;
