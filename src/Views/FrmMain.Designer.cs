@@ -402,7 +402,8 @@ namespace FDMon.Views
         private static void AddReport(XtraTabPage page, SplitContainerControl split, GridControl grid, GridView view, ChartControl chart)
         {
             split.Dock = DockStyle.Fill;
-            split.SplitterDistance = 500;
+            split.Size = new Size(1240, 700);
+            split.SplitterDistance = 700;
             grid.Dock = DockStyle.Fill;
             grid.MainView = view;
             chart.Dock = DockStyle.Fill;

@@ -409,7 +409,11 @@ namespace DevExpress.XtraGrid.Views.Grid
         public Padding UserCellPadding
         {
             get { return _table.DefaultCellStyle.Padding; }
-            set { _table.DefaultCellStyle.Padding = value; }
+            set
+            {
+                _table.DefaultCellStyle.Padding = value;
+                _table.RowTemplate.Height = _table.Font.Height + value.Vertical + 6;
+            }
         }
 
         public bool FindPanelVisible

@@ -21,7 +21,8 @@ namespace DevExpress.XtraVerticalGrid
             RowHeadersVisible = false,
             ColumnHeadersVisible = false,
             AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-            SelectionMode = DataGridViewSelectionMode.FullRowSelect
+            SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+            BackgroundColor = System.Drawing.SystemColors.Window
         };
         private object _dataSource;
 
