@@ -64,7 +64,7 @@ namespace FDMon.Views
             btnCancel.Location = new Point(333, 86);
             btnCancel.Text = "Cancel";
             btnCancel.Click += btnCancel_Click;
-            ClientSize = new Size(420, 120);
+            ClientSize = new Size(420, 140);
             Controls.AddRange(new Control[] { lblDescription, progressBar, btnCancel });
             Text = "Please wait";
             ResumeLayout(false);

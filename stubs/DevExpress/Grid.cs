@@ -216,6 +216,17 @@ namespace DevExpress.XtraGrid.Columns
             }
         }
 
+        /// <summary>
+        /// Puts the given columns first, in that order; the others follow as they were.
+        /// </summary>
+        internal void Reorder(IEnumerable<GridColumn> order)
+        {
+            var columns = order.Concat(Items).Distinct().ToList();
+            Items.Clear();
+            columns.ForEach(Items.Add);
+            _view.SyncColumns();
+        }
+
         protected override void InsertItem(int index, GridColumn item)
         {
             base.InsertItem(index, item);
@@ -638,7 +649,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             new XElement("GridLayout", Columns.Select(c => new XElement("Column",
                 new XAttribute("FieldName", c.FieldName),
-                new XAttribute("Index", c.Cell.DataGridView != null ? c.Cell.DisplayIndex : Columns.IndexOf(c)),
+                new XAttribute("Index", Columns.IndexOf(c)),
                 new XAttribute("Width", c.Width),
                 new XAttribute("Visible", c.Visible),
                 new XAttribute("SortOrder", c.SortOrder),
@@ -651,16 +662,14 @@ namespace DevExpress.XtraGrid.Views.Grid
                 .Select(e => new { Column = Columns[(string)e.Attribute("FieldName")], Element = e })
                 .Where(s => s.Column != null).ToList();
             _sortedColumns.Clear();
-            foreach (var s in saved.OrderBy(s => (int)s.Element.Attribute("Index")))
+            foreach (var s in saved)
             {
                 s.Column.Width = (int)s.Element.Attribute("Width");
                 s.Column.Visible = (bool)s.Element.Attribute("Visible");
                 s.Column.ClearSortOrder();
-                if (s.Column.Cell.DataGridView != null)
-                {
-                    s.Column.Cell.DisplayIndex = Math.Min((int)s.Element.Attribute("Index"), _table.Columns.Count - 1);
-                }
             }
+
+            Columns.Reorder(saved.OrderBy(s => (int)s.Element.Attribute("Index")).Select(s => s.Column));
 
             foreach (var s in saved.Where(s => (int)s.Element.Attribute("SortIndex") >= 0).OrderBy(s => (int)s.Element.Attribute("SortIndex")))
             {
@@ -683,8 +692,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal List<GridColumn> ColumnsInViewOrder()
         {
-            return Columns.Where(c => c.Visible)
-                .OrderBy(c => c.Cell.DataGridView != null ? c.Cell.DisplayIndex : Columns.IndexOf(c)).ToList();
+            return Columns.Where(c => c.Visible).ToList();
         }
 
         internal void SyncColumns()
@@ -1042,7 +1050,6 @@ namespace DevExpress.XtraGrid.Views.Grid
                 AllowUserToAddRows = false;
                 AllowUserToDeleteRows = false;
                 AllowUserToResizeRows = false;
-                AllowUserToOrderColumns = true;
                 SelectionMode = DataGridViewSelectionMode.FullRowSelect;
                 MultiSelect = true;
                 RowHeadersWidth = 60;

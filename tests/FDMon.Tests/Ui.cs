@@ -143,6 +143,24 @@ namespace FDMon.Tests
         }
 
         /// <summary>
+        /// Does the action on the dialog with the given title as soon as it is open.
+        /// </summary>
+        public void OnDialog(string title, Action<Form> action)
+        {
+            Form.BeginInvoke((MethodInvoker)(() =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible);
+                if (dialog == null)
+                {
+                    OnDialog(title, action);
+                    return;
+                }
+
+                action(dialog);
+            }));
+        }
+
+        /// <summary>
         /// Drops the files on the window and waits until the load has ended.
         /// </summary>
         public void Drop(params string[] paths)

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using DevExpress.XtraBars;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Grid;
+using FDMon.Parsing;
+using FDMon.Views;
+using Xunit;
+
+namespace FDMon.Tests
+{
+    /// <summary>
+    /// The raw grid's tools, the PDF export and the layout kept between starts.
+    /// </summary>
+    public class MainWindowGridTests
+    {
+        private static GridView View(Ui ui)
+        {
+            return ui.Get<GridView>("gridViewRawLogs");
+        }
+
+        private static DataGridView Table(Ui ui)
+        {
+            return ui.Get<GridControl>("rawLogGrid").Controls[0].Controls.OfType<DataGridView>().Single();
+        }
+
+        private static List<IMyEvent> Shown(Ui ui)
+        {
+            return View(ui).DataController.GetAllFilteredAndSortedRows().Cast<IMyEvent>().ToList();
+        }
+
+        private static void Load(Ui ui)
+        {
+            ui.Drop(TestData.Path("a.etl"), TestData.Path("b.etl"));
+        }
+
+        private static void EditFilter(Ui ui, string filter)
+        {
+            ui.OnDialog("Filter Editor", dialog =>
+            {
+                dialog.Controls.OfType<TextBox>().Single().Text = filter;
+                dialog.AcceptButton.PerformClick();
+                if (dialog.Visible)
+                {
+                    dialog.CancelButton.PerformClick();
+                }
+            });
+            ui.Click("btnOpenFilterEditor");
+        }
+
+        /// <summary>
+        /// A press of the left button on the header of the column, as the mouse gives it.
+        /// </summary>
+        private static void PressHeader(Ui ui, string field)
+        {
+            var table = Table(ui);
+            var header = table.GetCellDisplayRectangle(table.Columns[field].Index, -1, false);
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(table, new object[] { new MouseEventArgs(MouseButtons.Left, 1, header.X + 5, header.Y + 5, 0) });
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void FilterEditor_KeepsTheMatchingRowsAndRejectsAnInvalidFilter()
+        {
+            Ui.Run(ui =>
+            {
+                Load(ui);
+                Assert.False(ui.Get<SimpleButton>("btnExportFilter").Enabled);
+
+                EditFilter(ui, "[Level] = 'L1' OR [Level] = 'L2'");
+
+                Assert.Equal(new[] { "slow disk", "cache miss" }, Shown(ui).Select(r => r.Detail));
+                Assert.True(ui.Get<SimpleButton>("btnShowFilterInNewTab").Enabled);
+                Assert.True(ui.Get<BarButtonItem>("barButtonItemOpenInNewTab").Enabled);
+                Assert.True(ui.Get<SimpleButton>("btnExportFilter").Enabled);
+                Assert.True(ui.Get<BarButtonItem>("btnDropDownSaveFilter").Enabled);
+
+                EditFilter(ui, "[Level] = ");
+
+                Assert.Equal(new[] { "Invalid filter" }, ui.Messages);
+                Assert.Equal("[Level] = 'L1' OR [Level] = 'L2'", View(ui).ActiveFilterString);
+                Assert.Equal(2, View(ui).DataRowCount);
+            });
+        }
+
+        [Fact]
+        public void PanelButtons_ShowAndHideTheFindAndGroupPanelsAndFitTheColumns()
+        {
+            Ui.Run(ui =>
+            {
+                Load(ui);
+                var detail = ui.Get<GridColumn>("colDetail");
+                detail.Width = 40;
+
+                ui.Click("btnShowFindPanel");
+                ui.Click("btnShowGroupPanel");
+                Assert.True(View(ui).FindPanelVisible);
+                Assert.True(View(ui).OptionsView.ShowGroupPanel);
+                ui.Click("btnShowFindPanel");
+                ui.Click("btnShowGroupPanel");
+                Assert.False(View(ui).FindPanelVisible);
+                Assert.False(View(ui).OptionsView.ShowGroupPanel);
+
+                ui.Click("btnAdjustColumnsWidth");
+                Assert.Equal(detail.GetBestWidth() + 30, detail.Width);
+                detail.Width = 40;
+                ui.Form.Width -= 10;
+                Assert.Equal(detail.GetBestWidth() + 30, detail.Width);
+            });
+        }
+
+        [Fact]
+        public void HeaderDoubleClick_SortsAscendingThenDescendingAndASingleClickSortsNothing()
+        {
+            Ui.Run(ui =>
+            {
+                Load(ui);
+                var inTimeOrder = Shown(ui).Select(r => r.LineSequence).ToList();
+
+                PressHeader(ui, "ThreadId");
+                Assert.Equal(inTimeOrder, Shown(ui).Select(r => r.LineSequence));
+
+                PressHeader(ui, "ThreadId");
+                Assert.Equal(Shown(ui).Select(r => r.ThreadId).OrderBy(t => t), Shown(ui).Select(r => r.ThreadId));
+                Assert.Equal(4300, Shown(ui)[0].ThreadId);
+
+                PressHeader(ui, "ThreadId");
+                PressHeader(ui, "ThreadId");
+                Assert.Equal(5400, Shown(ui)[0].ThreadId);
+                Assert.Equal(Shown(ui).Select(r => r.ThreadId).OrderByDescending(t => t), Shown(ui).Select(r => r.ThreadId));
+            });
+        }
+
+        [Fact]
+        public void RawGrid_NumbersItsRowsAndPaintsTheFocusedRowSteelBlue()
+        {
+            Ui.Run(ui =>
+            {
+                Load(ui);
+                var numbers = new Dictionary<int, string>();
+                var colors = new Dictionary<int, Color>();
+                View(ui).CustomDrawRowIndicator += (s, e) => numbers[e.RowHandle] = e.Info.DisplayText;
+                View(ui).RowStyle += (s, e) => colors[e.RowHandle] = e.HighPriority ? e.Appearance.BackColor : Color.Empty;
+                var table = Table(ui);
+                table.CurrentCell = table.Rows[2].Cells[0];
+
+                using (var bitmap = new Bitmap(table.Width, table.Height))
+                {
+                    table.DrawToBitmap(bitmap, new Rectangle(Point.Empty, table.Size));
+                }
+
+                Assert.Equal("0", numbers[0]);
+                Assert.Equal("5", numbers[5]);
+                Assert.Equal(Color.SteelBlue, colors[2]);
+                Assert.Equal(Color.Empty, colors[3]);
+            });
+        }
+
+        [Fact]
+        public void SelectedRows_EnableTheirActionsAndAreCopiedToTheClipboard()
+        {
+            Ui.Run(ui =>
+            {
+                Load(ui);
+                var table = Table(ui);
+                table.CurrentCell = table.Rows[1].Cells[0];
+                table.ClearSelection();
+                Assert.False(ui.Get<BarButtonItem>("barButtonItemCopySelectedLines").Enabled);
+
+                typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(table, new object[] { new DataGridViewCellEventArgs(0, 1) });
+                View(ui).SelectRow(0);
+
+                Assert.Equal(new[] { 0, 1 }, View(ui).GetSelectedRows());
+                Assert.True(ui.Get<SimpleButton>("btnMultiSelectInNewTab").Enabled);
+                ui.Click("barButtonItemCopySelectedLines");
+                var lines = Clipboard.GetText().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                Assert.Equal(2, lines.Length);
+                Assert.StartsWith("1\t2024-03-01 12:00:00.001\t0\t0\tL4\tEntry\t4242\t4300\t1\tsvc.exe\t", lines[0]);
+                Assert.EndsWith("\tSession::Open\tenter", lines[0]);
+                Assert.StartsWith("2\t", lines[1]);
+            });
+        }
+
+        [Fact]
+        public void ExportToPdf_WritesTheRowsAsShownAndOpensTheReader()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "fdmon-pdf");
+            Directory.CreateDirectory(folder);
+            var reader = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "AcroRd32"));
+            var path = Environment.GetEnvironmentVariable("PATH");
+            var current = Environment.CurrentDirectory;
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", reader + Path.PathSeparator + path);
+                Environment.CurrentDirectory = folder;
+                Ui.Run(ui =>
+                {
+                    Load(ui);
+                    View(ui).ActiveFilterString = "[ThreadId] = 4300";
+                    PressHeader(ui, "LineSequence");
+                    PressHeader(ui, "LineSequence");
+                    PressHeader(ui, "LineSequence");
+                    PressHeader(ui, "LineSequence");
+
+                    ui.Click("barButtonItem9");
+                });
+
+                var pdf = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Path.Combine(folder, "Log.pdf")));
+                Assert.StartsWith("%PDF-", pdf);
+                var details = new[] { "(slow disk)", "(leave)", "(Queue [Upload]", "(enter)" };
+                var at = details.Select(d => pdf.IndexOf(d, StringComparison.Ordinal)).ToList();
+                Assert.DoesNotContain(-1, at);
+                Assert.Equal(at.OrderBy(i => i), at);
+                Assert.DoesNotContain("(cache miss)", pdf);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindow_AsksAndKeepsTheGridLayoutForTheNextStart()
+        {
+            var layout = (string)typeof(FrmMain).GetField("LayoutSettingsFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            File.Delete(layout);
+            try
+            {
+                Ui.Run(ui =>
+                {
+                    Load(ui);
+                    ui.Get<GridColumn>("colDetail").Width = 333;
+                    var columns = View(ui).Columns;
+                    columns.Remove(ui.Get<GridColumn>("colDetail"));
+                    columns.Insert(0, ui.Get<GridColumn>("colDetail"));
+                    ui.Get<GridColumn>("colSessionId").Visible = false;
+                    View(ui).ActiveFilterString = "[Level] = 'L1'";
+
+                    ui.Answer = DialogResult.Cancel;
+                    ui.Click("barButtonItem8");
+                    Assert.True(ui.Form.Visible);
+                    Assert.False(File.Exists(layout));
+
+                    ui.Answer = DialogResult.OK;
+                    ui.Click("barButtonItem8");
+                    Assert.Equal(new[] { "Confirmation", "Confirmation" }, ui.Messages);
+                });
+
+                Ui.Run(ui =>
+                {
+                    Assert.Equal(333, ui.Get<GridColumn>("colDetail").Width);
+                    Assert.Equal(new[] { "Detail", "LineSequence", "TimeStamp" }, Table(ui).Columns.Cast<DataGridViewColumn>().Take(3).Select(c => c.Name));
+                    Assert.False(ui.Get<GridColumn>("colSessionId").Visible);
+                    Assert.Equal(string.Empty, View(ui).ActiveFilterString);
+                });
+            }
+            finally
+            {
+                File.Delete(layout);
+            }
+        }
+    }
+}
