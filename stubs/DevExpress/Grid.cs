@@ -708,6 +708,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             _groupBox.Items.Add("(none)");
             _groupBox.Items.AddRange(Columns.Cast<object>().ToArray());
             _groupBox.DisplayMember = nameof(GridColumn.Caption);
+            _groupBox.SelectedIndex = 0;
         }
 
         internal void ShowGroupStrip(bool visible)

@@ -233,7 +233,7 @@ namespace FDMon.Tests
         [Fact]
         public void ClosingTheWindow_AsksAndKeepsTheGridLayoutForTheNextStart()
         {
-            var layout = (string)typeof(FrmMain).GetField("LayoutSettingsFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var layout = Ui.LayoutFile;
             File.Delete(layout);
             try
             {

@@ -35,7 +35,21 @@ namespace FDMon.Tests
         /// The one UI thread of the tests: Mono's WindowsFormsSynchronizationContext posts every
         /// completion to the thread that made the first one, so all windows live there.
         /// </summary>
-        private static readonly Control Dispatcher = StartUiThread();
+        private static readonly Control Dispatcher;
+
+        static Ui()
+        {
+            // The window keeps its grid layout under the user's local data; the tests keep theirs
+            // apart from it.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "fdmon-tests"));
+            Dispatcher = StartUiThread();
+        }
+
+        /// <summary>
+        /// Where the window saves its grid layout.
+        /// </summary>
+        public static string LayoutFile =>
+            (string)typeof(FrmMain).GetField("LayoutSettingsFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         private static Control StartUiThread()
         {
