@@ -23,11 +23,6 @@ namespace FDMon.Tests
     {
         private const string Warnings = "[Level] = 'L1' OR [Level] = 'L2'";
 
-        private static GridView View(Ui ui)
-        {
-            return ui.Get<GridView>("gridViewRawLogs");
-        }
-
         private static XtraTabPage Tab(Ui ui, string text)
         {
             return ui.Get<XtraTabControl>("masterTabControl").TabPages.Cast<XtraTabPage>().SingleOrDefault(p => p.Text == text);
@@ -63,7 +58,7 @@ namespace FDMon.Tests
             Ui.Run(ui =>
             {
                 ui.Drop(TestData.Path("a.etl"), TestData.Path("b.etl"));
-                View(ui).ActiveFilterString = Warnings;
+                ui.RawView.ActiveFilterString = Warnings;
 
                 ui.Click("btnShowFilterInNewTab");
                 ui.Click("barButtonItemOpenInNewTab");
@@ -77,8 +72,7 @@ namespace FDMon.Tests
 
                 var tabs = ui.Get<XtraTabControl>("masterTabControl");
                 var header = tabs.GetTabRect(tabs.TabPages.IndexOf(tab));
-                typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(tabs, new object[] { new MouseEventArgs(MouseButtons.Left, 1, header.Right - 10, header.Top + header.Height / 2, 0) });
+                Ui.Press(tabs, header.Right - 10, header.Top + header.Height / 2);
 
                 Assert.False(tab.PageVisible);
                 Assert.Null(Tab(ui, "Filter 1"));
@@ -92,9 +86,9 @@ namespace FDMon.Tests
             Ui.Run(ui =>
             {
                 ui.Drop(TestData.Path("a.etl"), TestData.Path("b.etl"));
-                ui.Get<GridControl>("rawLogGrid").Controls[0].Controls.OfType<DataGridView>().Single().ClearSelection();
-                View(ui).SelectRow(2);
-                View(ui).SelectRow(7);
+                ui.RawTable.ClearSelection();
+                ui.RawView.SelectRow(2);
+                ui.RawView.SelectRow(7);
 
                 ui.Click("btnMultiSelectInNewTab");
 
@@ -114,15 +108,15 @@ namespace FDMon.Tests
                 Ui.Run(ui =>
                 {
                     ui.Drop(TestData.Path("a.etl"), TestData.Path("b.etl"));
-                    View(ui).ActiveFilterString = Warnings;
+                    ui.RawView.ActiveFilterString = Warnings;
                     ChooseFile(ui, "Save Filter", file);
                     ui.Click("btnExportFilter");
-                    View(ui).ActiveFilterString = "[ThreadId] = 4400";
+                    ui.RawView.ActiveFilterString = "[ThreadId] = 4400";
                     ChooseFile(ui, "Save Filter", file);
                     ui.Click("btnDropDownSaveFilter");
                     Assert.Equal(new[] { "Pre-existing Filters" }, ui.Messages);
                     Assert.Equal(new[] { Warnings, "[ThreadId] = 4400" }, File.ReadAllLines(file));
-                    View(ui).ActiveFilterString = string.Empty;
+                    ui.RawView.ActiveFilterString = string.Empty;
 
                     ChooseFile(ui, "Select Filter file *.xml", file);
                     ui.Click("btnImportFilter");
@@ -133,8 +127,8 @@ namespace FDMon.Tests
                     Assert.Equal(new object[] { Warnings, "[ThreadId] = 4400" }, list.Items.Cast<object>());
                     list.SelectedIndex = 0;
                     typeof(ComboBox).GetMethod("OnDropDownClosed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
-                    Assert.Equal(Warnings, View(ui).ActiveFilterString);
-                    Assert.Equal(2, View(ui).DataRowCount);
+                    Assert.Equal(Warnings, ui.RawView.ActiveFilterString);
+                    Assert.Equal(2, ui.RawView.DataRowCount);
                 });
             }
             finally

@@ -22,19 +22,9 @@ namespace FDMon.Tests
     /// </summary>
     public class MainWindowGridTests
     {
-        private static GridView View(Ui ui)
-        {
-            return ui.Get<GridView>("gridViewRawLogs");
-        }
-
-        private static DataGridView Table(Ui ui)
-        {
-            return ui.Get<GridControl>("rawLogGrid").Controls[0].Controls.OfType<DataGridView>().Single();
-        }
-
         private static List<IMyEvent> Shown(Ui ui)
         {
-            return View(ui).DataController.GetAllFilteredAndSortedRows().Cast<IMyEvent>().ToList();
+            return ui.RawView.DataController.GetAllFilteredAndSortedRows().Cast<IMyEvent>().ToList();
         }
 
         private static void Load(Ui ui)
@@ -61,11 +51,9 @@ namespace FDMon.Tests
         /// </summary>
         private static void PressHeader(Ui ui, string field)
         {
-            var table = Table(ui);
+            var table = ui.RawTable;
             var header = table.GetCellDisplayRectangle(table.Columns[field].Index, -1, false);
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(table, new object[] { new MouseEventArgs(MouseButtons.Left, 1, header.X + 5, header.Y + 5, 0) });
-            Application.DoEvents();
+            Ui.Press(table, header.X + 5, header.Y + 5);
         }
 
         [Fact]
@@ -87,8 +75,8 @@ namespace FDMon.Tests
                 EditFilter(ui, "[Level] = ");
 
                 Assert.Equal(new[] { "Invalid filter" }, ui.Messages);
-                Assert.Equal("[Level] = 'L1' OR [Level] = 'L2'", View(ui).ActiveFilterString);
-                Assert.Equal(2, View(ui).DataRowCount);
+                Assert.Equal("[Level] = 'L1' OR [Level] = 'L2'", ui.RawView.ActiveFilterString);
+                Assert.Equal(2, ui.RawView.DataRowCount);
             });
         }
 
@@ -103,12 +91,12 @@ namespace FDMon.Tests
 
                 ui.Click("btnShowFindPanel");
                 ui.Click("btnShowGroupPanel");
-                Assert.True(View(ui).FindPanelVisible);
-                Assert.True(View(ui).OptionsView.ShowGroupPanel);
+                Assert.True(ui.RawView.FindPanelVisible);
+                Assert.True(ui.RawView.OptionsView.ShowGroupPanel);
                 ui.Click("btnShowFindPanel");
                 ui.Click("btnShowGroupPanel");
-                Assert.False(View(ui).FindPanelVisible);
-                Assert.False(View(ui).OptionsView.ShowGroupPanel);
+                Assert.False(ui.RawView.FindPanelVisible);
+                Assert.False(ui.RawView.OptionsView.ShowGroupPanel);
 
                 ui.Click("btnAdjustColumnsWidth");
                 Assert.Equal(detail.GetBestWidth() + 30, detail.Width);
@@ -148,9 +136,9 @@ namespace FDMon.Tests
                 Load(ui);
                 var numbers = new Dictionary<int, string>();
                 var colors = new Dictionary<int, Color>();
-                View(ui).CustomDrawRowIndicator += (s, e) => numbers[e.RowHandle] = e.Info.DisplayText;
-                View(ui).RowStyle += (s, e) => colors[e.RowHandle] = e.HighPriority ? e.Appearance.BackColor : Color.Empty;
-                var table = Table(ui);
+                ui.RawView.CustomDrawRowIndicator += (s, e) => numbers[e.RowHandle] = e.Info.DisplayText;
+                ui.RawView.RowStyle += (s, e) => colors[e.RowHandle] = e.HighPriority ? e.Appearance.BackColor : Color.Empty;
+                var table = ui.RawTable;
                 table.CurrentCell = table.Rows[2].Cells[0];
 
                 using (var bitmap = new Bitmap(table.Width, table.Height))
@@ -171,16 +159,16 @@ namespace FDMon.Tests
             Ui.Run(ui =>
             {
                 Load(ui);
-                var table = Table(ui);
+                var table = ui.RawTable;
                 table.CurrentCell = table.Rows[1].Cells[0];
                 table.ClearSelection();
                 Assert.False(ui.Get<BarButtonItem>("barButtonItemCopySelectedLines").Enabled);
 
                 typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(table, new object[] { new DataGridViewCellEventArgs(0, 1) });
-                View(ui).SelectRow(0);
+                ui.RawView.SelectRow(0);
 
-                Assert.Equal(new[] { 0, 1 }, View(ui).GetSelectedRows());
+                Assert.Equal(new[] { 0, 1 }, ui.RawView.GetSelectedRows());
                 Assert.True(ui.Get<SimpleButton>("btnMultiSelectInNewTab").Enabled);
                 ui.Click("barButtonItemCopySelectedLines");
                 var lines = Clipboard.GetText().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
@@ -206,7 +194,7 @@ namespace FDMon.Tests
                 Ui.Run(ui =>
                 {
                     Load(ui);
-                    View(ui).ActiveFilterString = "[ThreadId] = 4300";
+                    ui.RawView.ActiveFilterString = "[ThreadId] = 4300";
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
@@ -241,11 +229,11 @@ namespace FDMon.Tests
                 {
                     Load(ui);
                     ui.Get<GridColumn>("colDetail").Width = 333;
-                    var columns = View(ui).Columns;
+                    var columns = ui.RawView.Columns;
                     columns.Remove(ui.Get<GridColumn>("colDetail"));
                     columns.Insert(0, ui.Get<GridColumn>("colDetail"));
                     ui.Get<GridColumn>("colSessionId").Visible = false;
-                    View(ui).ActiveFilterString = "[Level] = 'L1'";
+                    ui.RawView.ActiveFilterString = "[Level] = 'L1'";
 
                     ui.Answer = DialogResult.Cancel;
                     ui.Click("barButtonItem8");
@@ -260,9 +248,9 @@ namespace FDMon.Tests
                 Ui.Run(ui =>
                 {
                     Assert.Equal(333, ui.Get<GridColumn>("colDetail").Width);
-                    Assert.Equal(new[] { "Detail", "LineSequence", "TimeStamp" }, Table(ui).Columns.Cast<DataGridViewColumn>().Take(3).Select(c => c.Name));
+                    Assert.Equal(new[] { "Detail", "LineSequence", "TimeStamp" }, ui.RawTable.Columns.Cast<DataGridViewColumn>().Take(3).Select(c => c.Name));
                     Assert.False(ui.Get<GridColumn>("colSessionId").Visible);
-                    Assert.Equal(string.Empty, View(ui).ActiveFilterString);
+                    Assert.Equal(string.Empty, ui.RawView.ActiveFilterString);
                 });
             }
             finally

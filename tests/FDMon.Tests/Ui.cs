@@ -7,6 +7,8 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraSplashScreen;
 using FDMon.Views;
 
@@ -136,6 +138,26 @@ namespace FDMon.Tests
         public void Raise(string handler, EventArgs args)
         {
             typeof(FrmMain).GetMethod(handler, Private).Invoke(Form, new object[] { Form, args });
+        }
+
+        /// <summary>
+        /// The raw log grid's view.
+        /// </summary>
+        public GridView RawView => Get<GridView>("gridViewRawLogs");
+
+        /// <summary>
+        /// The table in which the raw log grid shows its rows.
+        /// </summary>
+        public DataGridView RawTable => Get<GridControl>("rawLogGrid").Controls[0].Controls.OfType<DataGridView>().Single();
+
+        /// <summary>
+        /// A press of the left mouse button on the control at the point, as the mouse gives it.
+        /// </summary>
+        public static void Press(Control control, int x, int y)
+        {
+            typeof(Control).GetMethod("OnMouseDown", Private)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+            Application.DoEvents();
         }
 
         /// <summary>
