@@ -18,7 +18,7 @@ using Xunit;
 namespace FDMon.Tests
 {
     /// <summary>
-    /// The raw grid's tools, the PDF export and the layout kept between starts.
+    /// The raw grid's tools, the PDF export, the layout kept between starts and the about box.
     /// </summary>
     public class MainWindowGridTests
     {
@@ -257,6 +257,24 @@ namespace FDMon.Tests
             {
                 File.Delete(layout);
             }
+        }
+
+        [Fact]
+        public void About_ShowsTheProductItsVersionAndCopyrightAndClosesWithOk()
+        {
+            Ui.Run(ui =>
+            {
+                string[] texts = null;
+                ui.OnDialog("About FDMon", dialog =>
+                {
+                    texts = dialog.Controls.OfType<Label>().Select(l => l.Text).ToArray();
+                    dialog.AcceptButton.PerformClick();
+                });
+                ui.Click("barButtonItemAbout");
+
+                Assert.Equal(new[] { "FDMon", "File Director Log Monitor", "Version 1.0.57.0", "\u00a9 2019 Quamenia." }, texts);
+                Assert.Empty(Application.OpenForms.OfType<AboutBox>());
+            });
         }
     }
 }

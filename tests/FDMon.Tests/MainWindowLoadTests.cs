@@ -101,6 +101,9 @@ namespace FDMon.Tests
                 Assert.Equal(1, Rows(ui, "queuesGridControl"));
                 Assert.Equal(1, Rows(ui, "userGridControl"));
                 Assert.Equal(2, Rows(ui, "logFileDetailsGridControl"));
+                var b = ui.Get<RawLogController>("_rawLogController").ReportController.EnvironmentInfoModel.LogFileDetails[1];
+                var start = new DateTime(2024, 3, 1, 12, 0, 1, DateTimeKind.Utc);
+                Assert.Equal((8192L, start, start.AddTicks(129000), TimeSpan.FromTicks(129000)), (b.Size, b.StartTime, b.EndTime, b.Duration));
                 var endpoint = (DataGridView)ui.Get<VGridControl>("endpointDetailsGridControl").Controls[0];
                 Assert.Equal(new object[] { "2904", "8", "10.0.0.0", "10.0.19045", "x64", "2 days 5 hours" },
                     endpoint.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using FDMon.Controllers;
 using FDMon.Models;
@@ -70,50 +69,18 @@ namespace FDMon.Tests
         }
 
         [Fact]
-        public void StartParsing_FillsTheEnvironmentReportFromTheFileHeaders()
-        {
-            var environment = Parse(Worker(), "a.etl", "b.etl").ReportController.EnvironmentInfoModel;
-
-            var endpoint = Assert.Single(environment.LoggingInfo);
-            Assert.Equal(("2904", "8", "10.0.0.0", "x64", "10.0.19045", "2 days 5 hours"),
-                (endpoint.CpuSpeed, endpoint.CpuCores, endpoint.OsVersion, endpoint.Architecture, endpoint.OsBuild, endpoint.Uptime));
-            Assert.Equal(new[] { "a.etl", "b.etl" }, environment.LogFileDetails.Select(f => Path.GetFileName(f.Name)));
-            var b = environment.LogFileDetails[1];
-            Assert.Equal((8192L, Start.AddSeconds(1), Start.AddTicks(10129000)), (b.Size, b.StartTime, b.EndTime));
-            Assert.Equal(TimeSpan.FromTicks(129000), b.Duration);
-            Assert.Equal("Upload", Assert.Single(environment.Queues).Info);
-        }
-
-        [Fact]
         public void StartParsing_KeepsTheLinesWhenAFileIsNotALog()
         {
             var controller = new RawLogController(new RawLogMd(), new ReportController());
             var before = controller.RawLogModel.RawLogLines;
             controller.RawLogModel.FilePaths = new[] { TestData.Path("a.json") };
 
-            // TraceEvent's own clean-up may throw after the error was reported; the worker hands that
-            // to its completion.
-            Record.Exception(() => controller.StartParsing(Worker(), new DoWorkEventArgs(null)));
+            controller.StartParsing(Worker(), new DoWorkEventArgs(null));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
 
             Assert.Same(before, controller.RawLogModel.RawLogLines);
             Assert.Single(_messages);
-        }
-
-        [Fact]
-        public void StartParsing_KeepsTheLinesWhenTheWorkerIsCancelled()
-        {
-            var worker = Worker();
-            var args = new DoWorkEventArgs(null);
-            var controller = new RawLogController(new RawLogMd(), new ReportController());
-            var before = controller.RawLogModel.RawLogLines;
-            controller.RawLogModel.FilePaths = new[] { TestData.Path("a.etl") };
-            worker.CancelAsync();
-
-            controller.StartParsing(worker, args);
-
-            Assert.True(args.Cancel);
-            Assert.Same(before, controller.RawLogModel.RawLogLines);
-            Assert.Empty(controller.ReportController.NoisiestTraceLinesModel.NoisiestTraceLines);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace FDMon.Tests
             });
         }
 
-        private ReportController Generate(params string[] filePaths)
+        private ReportController Generate()
         {
             Add(0, EventType.Entry, 1, "Session::Open");
             Add(1, EventType.Entry, 2, Driver);
@@ -56,7 +56,7 @@ namespace FDMon.Tests
 
             var controller = new ReportController();
             var worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            controller.GenerateReports(_lines, filePaths, worker, new DoWorkEventArgs(null));
+            controller.GenerateReports(_lines, new string[0], worker, new DoWorkEventArgs(null));
             return controller;
         }
 
@@ -98,14 +98,6 @@ namespace FDMon.Tests
             var setting = Assert.Single(environment.UserInfo);
             Assert.Equal(("SyncOnStartup", "True"), (setting.Info, setting.Value));
             Assert.Empty(environment.LoggingInfo);
-        }
-
-        [Fact]
-        public void GenerateReports_ReadsWindowsVersionAndUptimeWithTheFileHeader()
-        {
-            var endpoint = Assert.Single(Generate(TestData.Path("a.etl")).EnvironmentInfoModel.LoggingInfo);
-
-            Assert.Equal(("10.0.19045", "2 days 5 hours"), (endpoint.OsBuild, endpoint.Uptime));
         }
 
         [Fact]
