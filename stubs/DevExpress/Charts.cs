@@ -54,7 +54,8 @@ namespace DevExpress.XtraCharts
             var bars = items.Select(i => new
             {
                 Label = Convert.ToString(argument?.GetValue(i)),
-                Value = Convert.ToDouble(value?.GetValue(i) ?? 0.0)
+                Value = Convert.ToDouble(value?.GetValue(i) ?? 0.0),
+                Text = Convert.ToString(value?.GetValue(i))
             }).ToList();
             var max = bars.Max(b => b.Value);
             var barHeight = Math.Max(4, Math.Min(24, (ClientSize.Height - 8) / bars.Count));
@@ -67,7 +68,7 @@ namespace DevExpress.XtraCharts
                 TextRenderer.DrawText(e.Graphics, bars[i].Label, Font, new Rectangle(2, top, labelWidth - 4, barHeight),
                     ForeColor, TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
                 e.Graphics.FillRectangle(Brushes.SteelBlue, labelWidth, top + 2, Math.Max(1, length), barHeight - 4);
-                TextRenderer.DrawText(e.Graphics, bars[i].Value.ToString("0.###"), Font,
+                TextRenderer.DrawText(e.Graphics, bars[i].Text, Font,
                     new Point(labelWidth + length + 4, top + (barHeight - Font.Height) / 2), ForeColor);
             }
         }

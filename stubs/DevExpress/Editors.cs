@@ -87,7 +87,7 @@ namespace DevExpress.XtraEditors
         {
             e.DrawBackground();
             var text = e.Index < 0 ? Properties.NullText : Convert.ToString(Items[e.Index]);
-            TextRenderer.DrawText(e.Graphics, text, Font, e.Bounds, ForeColor, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(e.Graphics, text, Font, e.Bounds, ForeColor, TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
 
         internal void Reload()

@@ -341,6 +341,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     {
         public const int InvalidRowHandle = int.MinValue;
         private const string RowIndexColumn = "\u0001Row";
+        private const int ColumnEdge = 4;
 
         private readonly Panel _host = new Panel { Dock = DockStyle.Fill };
         private readonly GridTable _table;
@@ -480,10 +481,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
+        /// <summary>
+        /// A header, but not its right edge, where the table starts a resize: that is a column edge.
+        /// </summary>
         public GridHitInfo CalcHitInfo(Point point)
         {
             var hit = _table.HitTest(point.X, point.Y);
-            var inColumn = hit.Type == DataGridViewHitTestType.ColumnHeader && hit.ColumnIndex >= 0;
+            var inColumn = hit.Type == DataGridViewHitTestType.ColumnHeader && hit.ColumnIndex >= 0
+                           && point.X < _table.GetCellDisplayRectangle(hit.ColumnIndex, -1, false).Right - ColumnEdge;
             return new GridHitInfo
             {
                 InColumn = inColumn,
@@ -846,8 +851,14 @@ namespace DevExpress.XtraGrid.Views.Grid
         private void ShowRows(List<int> indexes)
         {
             _rows = indexes.Select(i => _allRows[i]).ToList();
-            _table.Rows.Clear();
-            _table.RowCount = _rows.Count;
+            // Rebuilding the table's rows is slow for a big log, so the same number of rows is
+            // only repainted.
+            if (_table.RowCount != _rows.Count)
+            {
+                _table.Rows.Clear();
+                _table.RowCount = _rows.Count;
+            }
+
             foreach (var column in Columns)
             {
                 column.Cell.HeaderCell.SortGlyphDirection = column.SortOrder == ColumnSortOrder.Ascending ? System.Windows.Forms.SortOrder.Ascending
@@ -1067,6 +1078,19 @@ namespace DevExpress.XtraGrid.Views.Grid
                         _view.GridControl?.RaiseDoubleClick();
                     }
                 };
+            }
+
+            /// <summary>
+            /// The table places its scroll bars at layout, which it misses while it is moved
+            /// hidden, as into a tab page that is not open.
+            /// </summary>
+            protected override void OnVisibleChanged(EventArgs e)
+            {
+                base.OnVisibleChanged(e);
+                if (Visible)
+                {
+                    PerformLayout();
+                }
             }
 
             protected override void OnMouseDown(MouseEventArgs e)

@@ -14,34 +14,47 @@ namespace DevExpress.XtraGrid
         private const float PageWidth = 842, PageHeight = 595, Margin = 30, FontSize = 7, LineHeight = 10;
 
         /// <summary>
-        /// The first row is the header (bold); column widths follow the given widths' shares.
+        /// Widths of the characters from space to '~' in thousandths of the font size: the larger of
+        /// Helvetica's and Helvetica-Bold's, so a line measured with them fits in either font.
+        /// </summary>
+        private static readonly short[] CharWidths =
+        {
+            278, 333, 474, 556, 556, 889, 722, 238, 333, 333, 389, 584, 278, 333, 278, 278,
+            556, 556, 556, 556, 556, 556, 556, 556, 556, 556, 333, 333, 584, 584, 584, 611,
+            1015, 722, 722, 722, 722, 667, 611, 778, 722, 278, 556, 722, 611, 833, 722, 778,
+            667, 778, 722, 667, 611, 722, 667, 944, 667, 667, 611, 333, 278, 333, 584, 556,
+            333, 556, 611, 556, 611, 556, 333, 611, 611, 278, 278, 556, 278, 889, 611, 611,
+            611, 611, 389, 556, 333, 611, 556, 778, 556, 556, 500, 389, 280, 389, 584
+        };
+
+        /// <summary>
+        /// The first row is the header (bold), repeated on each page. Each column is wide enough
+        /// for the words of its header and shares the rest of the page as the given widths do; a
+        /// text that is wider than its cell goes on over more lines, and the row grows.
         /// </summary>
         public static void Write(string path, IList<string[]> table, int[] widths)
         {
             var total = Math.Max(1, widths.Sum());
-            var columnWidths = widths.Select(w => (PageWidth - 2 * Margin) * w / total).ToArray();
-            var rowsPerPage = (int)((PageHeight - 2 * Margin) / LineHeight) - 1;
-            var body = table.Skip(1).ToList();
-            var pages = new List<string>();
-            for (var start = 0; start == 0 || start < body.Count; start += rowsPerPage)
+            // The padding of 4 and a point to spare.
+            var least = table[0].Select(h => (h ?? string.Empty).Split(' ').Max(w => Measure(w)) + 5).ToArray();
+            var spare = PageWidth - 2 * Margin - least.Sum();
+            var columnWidths = spare > 0
+                ? least.Select((l, i) => l + spare * widths[i] / total).ToArray()
+                : widths.Select(w => (PageWidth - 2 * Margin) * w / total).ToArray();
+            var header = table[0].Select((t, i) => Wrap(t, columnWidths[i] - 4)).ToArray();
+            var pages = new List<StringBuilder> { new StringBuilder() };
+            var top = Draw(pages[0], header, "F2", columnWidths, PageHeight - Margin);
+            var y = top;
+            foreach (var row in table.Skip(1).Select(r => r.Select((t, i) => Wrap(t, columnWidths[i] - 4)).ToArray()))
             {
-                var text = new StringBuilder();
-                var y = PageHeight - Margin;
-                foreach (var row in new[] { table[0] }.Concat(body.Skip(start).Take(rowsPerPage)))
+                // A new page when the row does not fit, unless the page holds no row yet.
+                if (y - Lines(row) * LineHeight < Margin && y < top)
                 {
-                    var x = Margin;
-                    text.AppendFormat(CultureInfo.InvariantCulture, "BT /{0} {1} Tf ", row == table[0] ? "F2" : "F1", FontSize);
-                    for (var i = 0; i < row.Length; i++)
-                    {
-                        text.AppendFormat(CultureInfo.InvariantCulture, "1 0 0 1 {0:0.##} {1:0.##} Tm ({2}) Tj ", x, y, Escape(Fit(row[i], columnWidths[i])));
-                        x += columnWidths[i];
-                    }
-
-                    text.Append("ET\n");
-                    y -= LineHeight;
+                    pages.Add(new StringBuilder());
+                    y = Draw(pages[pages.Count - 1], header, "F2", columnWidths, PageHeight - Margin);
                 }
 
-                pages.Add(text.ToString());
+                y = Draw(pages[pages.Count - 1], row, "F1", columnWidths, y);
             }
 
             var objects = new List<string>
@@ -55,7 +68,7 @@ namespace DevExpress.XtraGrid
             {
                 objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {PageWidth} {PageHeight}] " +
                             $"/Resources << /Font << /F1 3 0 R /F2 4 0 R >> >> /Contents {6 + 2 * i} 0 R >>");
-                objects.Add($"<< /Length {Latin1.GetByteCount(pages[i])} >>\nstream\n{pages[i]}endstream");
+                objects.Add($"<< /Length {Latin1.GetByteCount(pages[i].ToString())} >>\nstream\n{pages[i]}endstream");
             }
 
             using (var stream = new MemoryStream())
@@ -89,14 +102,75 @@ namespace DevExpress.XtraGrid
         }
 
         /// <summary>
-        /// Cuts the text to what fits the column (Helvetica averages about half the font size a
-        /// character).
+        /// Writes the row's lines, each cell's from the top, and gives the baseline below the row.
         /// </summary>
-        private static string Fit(string text, float width)
+        private static float Draw(StringBuilder text, List<string>[] row, string font, float[] columnWidths, float y)
         {
-            var max = Math.Max(1, (int)((width - 4) / (FontSize * 0.5f)));
+            var x = Margin;
+            text.AppendFormat(CultureInfo.InvariantCulture, "BT /{0} {1} Tf ", font, FontSize);
+            for (var i = 0; i < row.Length; i++)
+            {
+                for (var line = 0; line < row[i].Count; line++)
+                {
+                    text.AppendFormat(CultureInfo.InvariantCulture, "1 0 0 1 {0:0.##} {1:0.##} Tm ({2}) Tj ", x, y - line * LineHeight, Escape(row[i][line]));
+                }
+
+                x += columnWidths[i];
+            }
+
+            text.Append("ET\n");
+            return y - Lines(row) * LineHeight;
+        }
+
+        private static int Lines(List<string>[] row)
+        {
+            return row.Max(c => c.Count);
+        }
+
+        /// <summary>
+        /// Splits the text into lines no wider than the width: after a space where the line has
+        /// one, else inside the word; a line holds at least one character.
+        /// </summary>
+        private static List<string> Wrap(string text, float width)
+        {
             text = text ?? string.Empty;
-            return text.Length <= max ? text : text.Substring(0, Math.Max(0, max - 1)) + "~";
+            var lines = new List<string>();
+            var start = 0;
+            while (true)
+            {
+                var end = start;
+                var lineWidth = 0f;
+                var lastSpace = -1;
+                while (end < text.Length && (end == start || text[end] == ' ' || lineWidth + Measure(text[end]) <= width))
+                {
+                    lastSpace = text[end] == ' ' ? end : lastSpace;
+                    lineWidth += Measure(text[end]);
+                    end++;
+                }
+
+                if (end < text.Length && lastSpace > start)
+                {
+                    end = lastSpace + 1;
+                }
+
+                lines.Add(text.Substring(start, end - start).TrimEnd());
+                if (end == text.Length)
+                {
+                    return lines;
+                }
+
+                start = end;
+            }
+        }
+
+        private static float Measure(string text)
+        {
+            return text.Sum(c => Measure(c));
+        }
+
+        private static float Measure(char c)
+        {
+            return (c >= ' ' && c <= '~' ? CharWidths[c - ' '] : 1000) * FontSize / 1000f;
         }
 
         private static string Escape(string text)

@@ -70,7 +70,14 @@ namespace FDMon.Tests
                 Assert.Equal(tab.Appearance.Header.BackColor, tab.Appearance.HeaderActive.BackColor);
                 Assert.NotNull(Tab(ui, "Filter 2"));
 
+                // Opened, the tab's grid is laid out at once: its scroll bar along the bottom.
                 var tabs = ui.Get<XtraTabControl>("masterTabControl");
+                tabs.SelectedTab = tab;
+                Application.DoEvents();
+                var table = All(tab).OfType<DataGridView>().Single();
+                var scrollBar = table.Controls.OfType<HScrollBar>().Single();
+                Assert.True(scrollBar.Visible && scrollBar.Top > table.Height / 2 && scrollBar.Width > table.Width / 2, scrollBar.Bounds.ToString());
+
                 var header = tabs.GetTabRect(tabs.TabPages.IndexOf(tab));
                 Ui.Press(tabs, header.Right - 10, header.Top + header.Height / 2);
 

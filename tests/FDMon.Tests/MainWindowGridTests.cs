@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -49,11 +50,11 @@ namespace FDMon.Tests
         /// <summary>
         /// A press of the left button on the header of the column, as the mouse gives it.
         /// </summary>
-        private static void PressHeader(Ui ui, string field)
+        private static void PressHeader(Ui ui, string field, bool onItsEdge = false)
         {
             var table = ui.RawTable;
             var header = table.GetCellDisplayRectangle(table.Columns[field].Index, -1, false);
-            Ui.Press(table, header.X + 5, header.Y + 5);
+            Ui.Press(table, onItsEdge ? header.Right - 2 : header.X + 5, header.Y + 5);
         }
 
         [Fact]
@@ -107,7 +108,7 @@ namespace FDMon.Tests
         }
 
         [Fact]
-        public void HeaderDoubleClick_SortsAscendingThenDescendingAndASingleClickSortsNothing()
+        public void HeaderDoubleClick_SortsAscendingThenDescendingAndASingleClickOrTheColumnEdgeSortsNothing()
         {
             Ui.Run(ui =>
             {
@@ -125,6 +126,12 @@ namespace FDMon.Tests
                 PressHeader(ui, "ThreadId");
                 Assert.Equal(5400, Shown(ui)[0].ThreadId);
                 Assert.Equal(Shown(ui).Select(r => r.ThreadId).OrderByDescending(t => t), Shown(ui).Select(r => r.ThreadId));
+
+                // The right edge of a header resizes the column.
+                var descending = Shown(ui);
+                PressHeader(ui, "ThreadId", onItsEdge: true);
+                PressHeader(ui, "ThreadId", onItsEdge: true);
+                Assert.Equal(descending, Shown(ui));
             });
         }
 
@@ -187,6 +194,7 @@ namespace FDMon.Tests
             var reader = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "AcroRd32"));
             var path = Environment.GetEnvironmentVariable("PATH");
             var current = Environment.CurrentDirectory;
+            string[] captions = null;
             try
             {
                 Environment.SetEnvironmentVariable("PATH", reader + Path.PathSeparator + path);
@@ -199,6 +207,7 @@ namespace FDMon.Tests
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
+                    captions = ui.RawView.Columns.Select(c => c.Caption).ToArray();
 
                     ui.Click("barButtonItem9");
                 });
@@ -210,6 +219,12 @@ namespace FDMon.Tests
                 Assert.DoesNotContain(-1, at);
                 Assert.Equal(at.OrderBy(i => i), at);
                 Assert.DoesNotContain("(cache miss)", pdf);
+
+                // Every header and cell is whole: a long text goes on over more lines of its cell.
+                Assert.All(captions, c => Assert.Contains("(" + c + ") Tj", pdf));
+                var text = string.Join(" ", Regex.Matches(pdf, @"\((.*?)\) Tj").Cast<Match>().Select(m => m.Groups[1].Value));
+                Assert.Contains("2024-03-01 12:00:00.001 0 0 L4 Entry", text);
+                Assert.Contains(@"Queue [Upload] has [3] jobs and is [Running]", text);
             }
             finally
             {
