@@ -21,17 +21,11 @@ namespace DevExpress.XtraBars
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this));
+            ItemClick?.Invoke(this, new ItemClickEventArgs());
         }
     }
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarButtonItem item)
-        {
-            Item = item;
-        }
-
-        public BarButtonItem Item { get; }
     }
 }

@@ -161,8 +161,6 @@ namespace DevExpress.XtraEditors.Filtering
 {
     public enum FilterEditorViewMode
     {
-        Visual,
-        Text,
         VisualAndText
     }
 }

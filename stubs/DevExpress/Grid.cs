@@ -121,7 +121,6 @@ namespace DevExpress.XtraGrid.Columns
     public class GridColumn
     {
         private string _fieldName;
-        private string _caption;
         private ColumnSortOrder _sortOrder;
 
         internal readonly DataGridViewTextBoxColumn Cell = new DataGridViewTextBoxColumn
@@ -132,8 +131,9 @@ namespace DevExpress.XtraGrid.Columns
 
         internal GridView View { get; set; }
 
-        public string Name { get; set; }
-
+        /// <summary>
+        /// The field of the rows that the column shows; also its header text.
+        /// </summary>
         public string FieldName
         {
             get { return _fieldName; }
@@ -141,20 +141,7 @@ namespace DevExpress.XtraGrid.Columns
             {
                 _fieldName = value;
                 Cell.Name = value;
-                Cell.HeaderText = Caption;
-            }
-        }
-
-        /// <summary>
-        /// The header text; the field name while none is set.
-        /// </summary>
-        public string Caption
-        {
-            get { return _caption ?? _fieldName; }
-            set
-            {
-                _caption = value;
-                Cell.HeaderText = Caption;
+                Cell.HeaderText = value;
             }
         }
 
@@ -162,12 +149,6 @@ namespace DevExpress.XtraGrid.Columns
         {
             get { return Cell.Width; }
             set { Cell.Width = Math.Max(value, Cell.MinimumWidth); }
-        }
-
-        public bool Visible
-        {
-            get { return Cell.Visible; }
-            set { Cell.Visible = value; }
         }
 
         /// <summary>
@@ -216,28 +197,10 @@ namespace DevExpress.XtraGrid.Columns
             }
         }
 
-        /// <summary>
-        /// Puts the given columns first, in that order; the others follow as they were.
-        /// </summary>
-        internal void Reorder(IEnumerable<GridColumn> order)
-        {
-            var columns = order.Concat(Items).Distinct().ToList();
-            Items.Clear();
-            columns.ForEach(Items.Add);
-            _view.SyncColumns();
-        }
-
         protected override void InsertItem(int index, GridColumn item)
         {
             base.InsertItem(index, item);
             item.View = _view;
-            _view.SyncColumns();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].View = null;
-            base.RemoveItem(index);
             _view.SyncColumns();
         }
 
@@ -334,7 +297,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridOptionsFilter
     {
-        public FilterEditorViewMode DefaultFilterEditorView { get; set; } = FilterEditorViewMode.VisualAndText;
+        public FilterEditorViewMode DefaultFilterEditorView { get; set; }
     }
 
     public class GridView : BaseView
@@ -527,25 +490,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         /// <summary>
-        /// Inside a data update the columns keep their orders until EndDataUpdate, so a handler can
-        /// still read the order it is about to change.
+        /// Called inside a data update: the columns keep their orders until EndDataUpdate, so a
+        /// handler can still read the order it is about to change.
         /// </summary>
         public void ClearSorting()
         {
-            if (_dataUpdateLevel > 0)
-            {
-                _clearSortingPending = true;
-                _keptInUpdate.Clear();
-                return;
-            }
-
-            foreach (var column in _sortedColumns)
-            {
-                column.ClearSortOrder();
-            }
-
-            _sortedColumns.Clear();
-            RefreshRows();
+            _clearSortingPending = true;
+            _keptInUpdate.Clear();
         }
 
         internal void OnColumnSortChanged(GridColumn column)
@@ -567,20 +518,18 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public void BestFitColumns()
         {
-            foreach (var column in Columns.Where(c => c.Visible))
+            foreach (var column in Columns)
             {
                 column.Width = column.GetBestWidth();
             }
         }
 
         /// <summary>
-        /// Puts the selected rows on the clipboard: the visible columns' texts tab-separated, a line
-        /// a row.
+        /// Puts the selected rows on the clipboard: the columns' texts tab-separated, a line a row.
         /// </summary>
         public void CopyToClipboard()
         {
-            var columns = ColumnsInViewOrder();
-            var lines = GetSelectedRows().Select(h => string.Join("\t", columns.Select(c => DisplayText(_rows[h], c))));
+            var lines = GetSelectedRows().Select(h => string.Join("\t", Columns.Select(c => DisplayText(_rows[h], c))));
             var text = string.Join(Environment.NewLine, lines);
             if (text.Length > 0)
             {
@@ -596,11 +545,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             using (var form = new Form { Text = "Filter Editor", Width = 520, Height = 200, StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false })
             {
-                var box = new TextBox
-                {
-                    Multiline = true, Dock = DockStyle.Fill, Text = _filter,
-                    ReadOnly = OptionsFilter.DefaultFilterEditorView == FilterEditorViewMode.Visual
-                };
+                var box = new TextBox { Multiline = true, Dock = DockStyle.Fill, Text = _filter };
                 var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
                 var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
                 var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
@@ -631,32 +576,25 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         /// <summary>
-        /// Copies the other view's columns (field, caption, width) and options; not its rows,
-        /// filter or sort.
+        /// Copies the other view's columns (field, width); not its rows, filter or sort.
         /// </summary>
         public void Assign(GridView v, bool cleanLayout)
         {
             Columns.Clear();
-            foreach (var column in v.ColumnsInViewOrder())
+            foreach (var column in v.Columns)
             {
-                Columns.Add(new GridColumn { Name = column.Name, FieldName = column.FieldName, Caption = column.Caption, Width = column.Width });
+                Columns.Add(new GridColumn { FieldName = column.FieldName, Width = column.Width });
             }
-
-            OptionsView.ShowGroupPanel = v.OptionsView.ShowGroupPanel;
-            OptionsFilter.DefaultFilterEditorView = v.OptionsFilter.DefaultFilterEditorView;
-            UserCellPadding = v.UserCellPadding;
         }
 
         /// <summary>
-        /// Writes each column's field, position, width, visibility and sort order.
+        /// Writes each column's field, width and sort order.
         /// </summary>
         public override void SaveLayoutToXml(string xmlFile)
         {
             new XElement("GridLayout", Columns.Select(c => new XElement("Column",
                 new XAttribute("FieldName", c.FieldName),
-                new XAttribute("Index", Columns.IndexOf(c)),
                 new XAttribute("Width", c.Width),
-                new XAttribute("Visible", c.Visible),
                 new XAttribute("SortOrder", c.SortOrder),
                 new XAttribute("SortIndex", _sortedColumns.IndexOf(c))))).Save(xmlFile);
         }
@@ -670,11 +608,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             foreach (var s in saved)
             {
                 s.Column.Width = (int)s.Element.Attribute("Width");
-                s.Column.Visible = (bool)s.Element.Attribute("Visible");
                 s.Column.ClearSortOrder();
             }
-
-            Columns.Reorder(saved.OrderBy(s => (int)s.Element.Attribute("Index")).Select(s => s.Column));
 
             foreach (var s in saved.Where(s => (int)s.Element.Attribute("SortIndex") >= 0).OrderBy(s => (int)s.Element.Attribute("SortIndex")))
             {
@@ -689,15 +624,9 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// </summary>
         public void ExportToPdf(string filePath)
         {
-            var columns = ColumnsInViewOrder();
-            var table = new List<string[]> { columns.Select(c => c.Caption).ToArray() };
-            table.AddRange(_rows.Select(r => columns.Select(c => DisplayText(r, c)).ToArray()));
-            PdfTableWriter.Write(filePath, table, columns.Select(c => c.Width).ToArray());
-        }
-
-        internal List<GridColumn> ColumnsInViewOrder()
-        {
-            return Columns.Where(c => c.Visible).ToList();
+            var table = new List<string[]> { Columns.Select(c => c.FieldName).ToArray() };
+            table.AddRange(_rows.Select(r => Columns.Select(c => DisplayText(r, c)).ToArray()));
+            PdfTableWriter.Write(filePath, table, Columns.Select(c => c.Width).ToArray());
         }
 
         internal void SyncColumns()
@@ -712,7 +641,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             _groupBox.Items.Clear();
             _groupBox.Items.Add("(none)");
             _groupBox.Items.AddRange(Columns.Cast<object>().ToArray());
-            _groupBox.DisplayMember = nameof(GridColumn.Caption);
+            _groupBox.DisplayMember = nameof(GridColumn.FieldName);
             _groupBox.SelectedIndex = 0;
         }
 
@@ -777,11 +706,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             _allRows = rows?.Cast<object>().ToList() ?? new List<object>();
             _properties = _allRows.Count > 0 ? TypeDescriptor.GetProperties(_allRows[0]) : null;
             _filterTable = null;
-            if (Columns.Count == 0 && _properties != null)
-            {
-                Columns.AddRange(_properties.Cast<PropertyDescriptor>().Select(p => new GridColumn { FieldName = p.Name }).ToArray());
-            }
-
             _filterMatches = _filter.Length > 0 && _allRows.Count > 0 ? FilterRows(_filter) : null;
             if (sort)
             {
@@ -815,8 +739,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var find = _findBox.Text.Trim();
             if (find.Length > 0)
             {
-                var columns = ColumnsInViewOrder();
-                indexes = indexes.Where(i => columns.Any(c => DisplayText(_allRows[i], c).IndexOf(find, StringComparison.OrdinalIgnoreCase) >= 0));
+                indexes = indexes.Where(i => Columns.Any(c => DisplayText(_allRows[i], c).IndexOf(find, StringComparison.OrdinalIgnoreCase) >= 0));
             }
 
             var keys = new List<Tuple<string, bool>>();
@@ -943,13 +866,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal object Value(object row, string fieldName)
         {
-            var property = _properties?[fieldName];
-            if (property == null || !property.ComponentType.IsInstanceOfType(row))
-            {
-                property = TypeDescriptor.GetProperties(row)[fieldName];
-            }
-
-            return property?.GetValue(row);
+            return _properties?[fieldName]?.GetValue(row);
         }
 
         internal string DisplayText(object row, GridColumn column)
@@ -964,7 +881,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var first = Math.Max(0, _table.FirstDisplayedScrollingRowIndex);
             var texts = _rows.Skip(first).Take(Math.Max(_table.DisplayedRowCount(true), 1) + 1).Select(r => DisplayText(r, column));
             var width = texts.Select(t => TextRenderer.MeasureText(t, font).Width).DefaultIfEmpty(0).Max();
-            var header = TextRenderer.MeasureText(column.Caption ?? string.Empty, _table.ColumnHeadersDefaultCellStyle.Font ?? font).Width + 20;
+            var header = TextRenderer.MeasureText(column.FieldName ?? string.Empty, _table.ColumnHeadersDefaultCellStyle.Font ?? font).Width + 20;
             return Math.Max(width + _table.DefaultCellStyle.Padding.Horizontal + 8, header);
         }
 

@@ -15,23 +15,14 @@ namespace DevExpress.XtraSplashScreen
         {
             if (_form != null && !_form.IsDisposed)
             {
-                if (throwExceptionIfAlreadyOpened)
-                {
-                    throw new InvalidOperationException("The wait form is already open.");
-                }
-
                 return;
             }
 
             _form = (Form)Activator.CreateInstance(formType);
-            _form.StartPosition = parentForm != null ? FormStartPosition.CenterParent : FormStartPosition.CenterScreen;
             _form.Show(parentForm);
-            if (parentForm != null)
-            {
-                _form.Location = new System.Drawing.Point(
-                    parentForm.Left + (parentForm.Width - _form.Width) / 2,
-                    parentForm.Top + (parentForm.Height - _form.Height) / 2);
-            }
+            _form.Location = new System.Drawing.Point(
+                parentForm.Left + (parentForm.Width - _form.Width) / 2,
+                parentForm.Top + (parentForm.Height - _form.Height) / 2);
         }
 
         public static void CloseForm()

@@ -31,13 +31,12 @@ namespace DevExpress.XtraTab
                 e.Graphics.FillRectangle(brush, e.Bounds);
             }
 
-            var color = page.PageEnabled ? SystemColors.ControlText : SystemColors.GrayText;
-            TextRenderer.DrawText(e.Graphics, page.Text, Font, e.Bounds, color,
+            TextRenderer.DrawText(e.Graphics, page.Text, Font, e.Bounds, SystemColors.ControlText,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             if (page.ShowCloseButton == DefaultBoolean.True)
             {
                 var mark = CloseMark(e.Bounds);
-                using (var pen = new Pen(color, 2))
+                using (var pen = new Pen(SystemColors.ControlText, 2))
                 {
                     e.Graphics.DrawLine(pen, mark.Left + 2, mark.Top + 2, mark.Right - 2, mark.Bottom - 2);
                     e.Graphics.DrawLine(pen, mark.Left + 2, mark.Bottom - 2, mark.Right - 2, mark.Top + 2);
@@ -60,17 +59,6 @@ namespace DevExpress.XtraTab
             base.OnMouseDown(e);
         }
 
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            // A page that is not enabled can't be opened, as its greyed header says.
-            if (e.TabPage is XtraTabPage page && !page.PageEnabled)
-            {
-                e.Cancel = true;
-            }
-
-            base.OnSelecting(e);
-        }
-
         private static Rectangle CloseMark(Rectangle tab)
         {
             return new Rectangle(tab.Right - CloseMarkSize - 4, tab.Top + (tab.Height - CloseMarkSize) / 2, CloseMarkSize, CloseMarkSize);
@@ -79,7 +67,7 @@ namespace DevExpress.XtraTab
 
     public class XtraTabPage : TabPage
     {
-        private XtraTabControl _hiddenFrom;
+        private bool _hidden;
 
         public XtraTabPage()
         {
@@ -99,30 +87,21 @@ namespace DevExpress.XtraTab
         public bool PageEnabled
         {
             get { return Enabled; }
-            set
-            {
-                Enabled = value;
-                Parent?.Invalidate();
-            }
+            set { Enabled = value; }
         }
 
         /// <summary>
-        /// A hidden page leaves its tab control and goes back to its place when shown again.
+        /// A hidden page leaves its tab control.
         /// </summary>
         public bool PageVisible
         {
-            get { return _hiddenFrom == null; }
+            get { return !_hidden; }
             set
             {
-                if (!value && _hiddenFrom == null && Parent is XtraTabControl control)
+                if (!value && !_hidden && Parent is XtraTabControl control)
                 {
-                    _hiddenFrom = control;
+                    _hidden = true;
                     control.TabPages.Remove(this);
-                }
-                else if (value && _hiddenFrom != null)
-                {
-                    _hiddenFrom.TabPages.Add(this);
-                    _hiddenFrom = null;
                 }
             }
         }

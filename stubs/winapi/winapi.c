@@ -82,11 +82,10 @@ typedef struct
     uint8_t logfile[LOGFILE_SIZE]; /* own copy handed to BufferCallback */
 } trace;
 
-/* One EVENT_HEADER record of a file, placed for the merge by timestamp. */
+/* One EVENT_HEADER record of the file, placed for the sort by timestamp. */
 typedef struct
 {
     int64_t timestamp;
-    uint32_t file;
     uint32_t buffer;               /* index into the file's buffer list, for BufferCallback */
     size_t buffer_offset;
     size_t sequence;               /* file order, to keep ties stable */
@@ -354,13 +353,11 @@ static int compare_events(const void *a, const void *b)
     const pending_event *x = a, *y = b;
     if (x->timestamp != y->timestamp)
         return x->timestamp < y->timestamp ? -1 : 1;
-    if (x->file != y->file)
-        return x->file < y->file ? -1 : 1;
     return x->sequence < y->sequence ? -1 : x->sequence > y->sequence;
 }
 
 /* Lists a file's EVENT_HEADER records; counts each buffer's records in remaining[]. */
-static int list_events(trace *t, uint32_t file, pending_event **events, size_t *count, size_t *capacity,
+static int list_events(trace *t, pending_event **events, size_t *count, size_t *capacity,
                        size_t **remaining, size_t *remaining_count)
 {
     for (size_t off = 0; off + BUFFER_HEADER_SIZE <= t->size;)
@@ -397,7 +394,6 @@ static int list_events(trace *t, uint32_t file, pending_event **events, size_t *
                 }
                 pending_event *p = &(*events)[(*count)++];
                 p->timestamp = i64(t->data + at + 0x10);
-                p->file = file;
                 p->buffer = (uint32_t)*remaining_count;
                 p->buffer_offset = off;
                 p->sequence = *count;
@@ -419,48 +415,37 @@ static int buffer_done(trace *t)
     return t->on_buffer == NULL || t->on_buffer(t->logfile) != 0;
 }
 
+/* TraceEvent hands one file's handle at a time. */
 int32_t ProcessTrace(uint64_t *handle_array, uint32_t handle_count_in, void *start_time, void *end_time)
 {
     (void)start_time;
     (void)end_time;
-    if (!handle_array || handle_count_in == 0)
+    trace *t = handle_array && handle_count_in > 0 ? find_trace(handle_array[0]) : NULL;
+    if (!t || !t->on_event)
         return ERROR_INVALID_HANDLE;
-    trace **traces = calloc(handle_count_in, sizeof *traces);
-    size_t **remaining = calloc(handle_count_in, sizeof *remaining);
-    size_t *buffer_counts = calloc(handle_count_in, sizeof *buffer_counts);
+    size_t *remaining = NULL, buffer_count = 0;
     pending_event *events = NULL;
     size_t count = 0, capacity = 0;
-    int32_t result = traces && remaining && buffer_counts ? 0 : ERROR_NOT_ENOUGH_MEMORY;
-    for (uint32_t i = 0; result == 0 && i < handle_count_in; i++)
-    {
-        traces[i] = find_trace(handle_array[i]);
-        result = !traces[i] || !traces[i]->on_event ? ERROR_INVALID_HANDLE
-            : list_events(traces[i], i, &events, &count, &capacity, &remaining[i], &buffer_counts[i]);
-    }
+    int32_t result = list_events(t, &events, &count, &capacity, &remaining, &buffer_count);
     if (result == 0 && count > 1)
         qsort(events, count, sizeof *events, compare_events);
 
-    /* Each file's header event first, then every event by time; a buffer is reported done once
-     * its last event has been delivered. */
-    for (uint32_t i = 0; result == 0 && i < handle_count_in; i++)
+    /* The header event first, then every event by time; a buffer is reported done once its last
+     * event has been delivered. */
+    if (result == 0)
     {
-        deliver_header(traces[i]);
-        if (!buffer_done(traces[i]))
+        deliver_header(t);
+        if (!buffer_done(t))
             result = ERROR_CANCELLED;
     }
     for (size_t n = 0; result == 0 && n < count; n++)
     {
-        const pending_event *p = &events[n];
-        deliver_event(traces[p->file], p);
-        if (--remaining[p->file][p->buffer] == 0 && !buffer_done(traces[p->file]))
+        deliver_event(t, &events[n]);
+        if (--remaining[events[n].buffer] == 0 && !buffer_done(t))
             result = ERROR_CANCELLED;
     }
 
-    for (uint32_t i = 0; remaining && i < handle_count_in; i++)
-        free(remaining[i]);
     free(remaining);
-    free(buffer_counts);
-    free(traces);
     free(events);
     return result;
 }

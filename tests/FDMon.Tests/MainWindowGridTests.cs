@@ -207,7 +207,7 @@ namespace FDMon.Tests
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
                     PressHeader(ui, "LineSequence");
-                    captions = ui.RawView.Columns.Select(c => c.Caption).ToArray();
+                    captions = ui.RawView.Columns.Select(c => c.FieldName).ToArray();
 
                     ui.Click("barButtonItem9");
                 });
@@ -244,10 +244,6 @@ namespace FDMon.Tests
                 {
                     Load(ui);
                     ui.Get<GridColumn>("colDetail").Width = 333;
-                    var columns = ui.RawView.Columns;
-                    columns.Remove(ui.Get<GridColumn>("colDetail"));
-                    columns.Insert(0, ui.Get<GridColumn>("colDetail"));
-                    ui.Get<GridColumn>("colSessionId").Visible = false;
                     ui.RawView.ActiveFilterString = "[Level] = 'L1'";
 
                     ui.Answer = DialogResult.Cancel;
@@ -263,8 +259,6 @@ namespace FDMon.Tests
                 Ui.Run(ui =>
                 {
                     Assert.Equal(333, ui.Get<GridColumn>("colDetail").Width);
-                    Assert.Equal(new[] { "Detail", "LineSequence", "TimeStamp" }, ui.RawTable.Columns.Cast<DataGridViewColumn>().Take(3).Select(c => c.Name));
-                    Assert.False(ui.Get<GridColumn>("colSessionId").Visible);
                     Assert.Equal(string.Empty, ui.RawView.ActiveFilterString);
                 });
             }
