@@ -11,7 +11,7 @@ namespace DevExpress.XtraGrid
 {
     internal static class PdfTableWriter
     {
-        private const float PageWidth = 842, PageHeight = 595, Margin = 30, FontSize = 7, LineHeight = 10;
+        private const float PageWidth = 842, PageHeight = 595, Margin = 30, FontSize = 7, LineHeight = 10, Padding = 4;
 
         /// <summary>
         /// Widths of the characters from space to '~' in thousandths of the font size: the larger of
@@ -35,17 +35,17 @@ namespace DevExpress.XtraGrid
         public static void Write(string path, IList<string[]> table, int[] widths)
         {
             var total = Math.Max(1, widths.Sum());
-            // The padding of 4 and a point to spare.
-            var least = table[0].Select(h => (h ?? string.Empty).Split(' ').Max(w => Measure(w)) + 5).ToArray();
+            // Room for the longest word of each header, its padding and a point to spare.
+            var least = table[0].Select(h => (h ?? string.Empty).Split(' ').Max(w => Measure(w)) + Padding + 1).ToArray();
             var spare = PageWidth - 2 * Margin - least.Sum();
             var columnWidths = spare > 0
                 ? least.Select((l, i) => l + spare * widths[i] / total).ToArray()
                 : widths.Select(w => (PageWidth - 2 * Margin) * w / total).ToArray();
-            var header = table[0].Select((t, i) => Wrap(t, columnWidths[i] - 4)).ToArray();
+            var header = Cells(table[0], columnWidths);
             var pages = new List<StringBuilder> { new StringBuilder() };
             var top = Draw(pages[0], header, "F2", columnWidths, PageHeight - Margin);
             var y = top;
-            foreach (var row in table.Skip(1).Select(r => r.Select((t, i) => Wrap(t, columnWidths[i] - 4)).ToArray()))
+            foreach (var row in table.Skip(1).Select(r => Cells(r, columnWidths)))
             {
                 // A new page when the row does not fit, unless the page holds no row yet.
                 if (y - Lines(row) * LineHeight < Margin && y < top)
@@ -122,6 +122,14 @@ namespace DevExpress.XtraGrid
             return y - Lines(row) * LineHeight;
         }
 
+        /// <summary>
+        /// Each cell's text as the lines that fit its column.
+        /// </summary>
+        private static List<string>[] Cells(string[] row, float[] columnWidths)
+        {
+            return row.Select((t, i) => Wrap(t, columnWidths[i] - Padding)).ToArray();
+        }
+
         private static int Lines(List<string>[] row)
         {
             return row.Max(c => c.Count);
@@ -141,10 +149,16 @@ namespace DevExpress.XtraGrid
                 var end = start;
                 var lineWidth = 0f;
                 var lastSpace = -1;
-                while (end < text.Length && (end == start || text[end] == ' ' || lineWidth + Measure(text[end]) <= width))
+                while (end < text.Length)
                 {
+                    var charWidth = Measure(text[end]);
+                    if (end > start && text[end] != ' ' && lineWidth + charWidth > width)
+                    {
+                        break;
+                    }
+
                     lastSpace = text[end] == ' ' ? end : lastSpace;
-                    lineWidth += Measure(text[end]);
+                    lineWidth += charWidth;
                     end++;
                 }
 
