@@ -72,7 +72,7 @@ namespace FDMon.Controllers
                     }
                     catch (Exception exception)
                     {
-                        XtraMessageBox.Show(@"Error", exception.Message, MessageBoxButtons.OK);
+                        XtraMessageBox.Show(exception.Message, @"Error", MessageBoxButtons.OK);
                     }
                     finally
                     {
@@ -105,7 +105,7 @@ namespace FDMon.Controllers
 
                 if (!string.IsNullOrEmpty(dialog.FileName))
                 {
-                    FilterModel.FilterCollection = File.ReadLines(dialog.FileName).ToList();
+                    FilterModel.FilterCollection = File.ReadLines(dialog.FileName, Encoding.Default).ToList();
                 }
             }
         }

@@ -59,8 +59,8 @@ namespace FDMon.Controllers
             {
                 // The dialog has only an OK button, so this branch always returns.
                 if (XtraMessageBox.Show(
-                        Resources.Invalid_File_Selection_Title,
                         Resources.Invalid_File_Message,
+                        Resources.Invalid_File_Selection_Title,
                         MessageBoxButtons.OK) == DialogResult.OK)
                 {
                     return;
@@ -132,6 +132,7 @@ namespace FDMon.Controllers
                             ThreadId = traceEvent.ThreadID,
                             BufferLevel = traceEvent.Level,
                             TimeStamp = traceEvent.TimeStamp.ToUniversalTime(),
+                            TimeStampRelativeMSec = traceEvent.TimeStampRelativeMSec,
                             ProcessName = traceEvent.ProcessName,
                             Function = traceEvent.Function,
                             ProcessId = traceEvent.ProcessID,
@@ -205,7 +206,11 @@ namespace FDMon.Controllers
                     {
                         if (buffer.Count > 0)
                         {
-                            _worker.ReportProgress(1, Resources.Parsing_failed);
+                            // A cancel keeps its own status instead of the parsing failure.
+                            if (!_doWorkArgs.Cancel)
+                            {
+                                _worker.ReportProgress(1, Resources.Parsing_failed);
+                            }
                             buffer = null;
                             ClearLargeObjectsFromMemory();
                         }

@@ -500,12 +500,13 @@ namespace FDMon.Controllers
             Tuple<string, string> GetKeyValuePair(string detail)
             {
                 // For example, "Key [A] = [B]" splits into "Key ", "A", " = ", "B". The key comes
-                // from index 1 and the value from index 3. With fewer than four parts the value is
-                // empty; with more than four, both the key and the value are empty.
+                // from index 1 and the value from index 3. With two or three parts the value is
+                // empty; with fewer than two or more than four, both the key and the value are
+                // empty.
                 var splitDetail = detail.Split(new[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
                 var tup = new Tuple<string, string>(string.Empty, string.Empty);
 
-                if (splitDetail.Length < 4)
+                if (splitDetail.Length > 1 && splitDetail.Length < 4)
                 {
                     tup = new Tuple<string, string>(splitDetail[1], string.Empty);
                 }
@@ -525,8 +526,8 @@ namespace FDMon.Controllers
                 // must parse as an int, or int.Parse throws.
                 var splitDetail = detail.Split(new[] { '[', ']', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // The state is the text after the first occurrence of "is" in the whole detail.
-                // That occurrence may sit inside another word.
-                var thirdvalue = detail.Split(new [] {"is"}, StringSplitOptions.RemoveEmptyEntries)[1];
+                // That occurrence may sit inside another word; without one the state is null.
+                var thirdvalue = detail.Split(new [] {"is"}, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(1);
 
                 if (splitDetail.Length >= 8)
                 {
@@ -590,12 +591,12 @@ namespace FDMon.Controllers
                         var value = keyValuePair.Item2;
                         var regKey = keyValuePair.Item1;
 
-                        // A new row is added only when the value differs from the first row
+                        // A new row is added only when the value differs from the last row
                         // recorded for the same key, so repeats of that value are dropped while
-                        // changes keep their time.
+                        // changes, and a return to an earlier value, keep their time.
                         if (noidupRegKeysTraceDiags.Exists(x => x.Info == regKey))
                         {
-                            var lastItem = noidupRegKeysTraceDiags.Where(x => x.Info == regKey).Select(x => x).FirstOrDefault();
+                            var lastItem = noidupRegKeysTraceDiags.Where(x => x.Info == regKey).Select(x => x).LastOrDefault();
 
                             if (lastItem?.Value != value)
                             {
@@ -636,10 +637,10 @@ namespace FDMon.Controllers
                         var value = keyValuePair.Item2;
 
                         // User settings are deduplicated the same way as registry keys, by
-                        // comparing with the first row recorded for the setting.
+                        // comparing with the last row recorded for the setting.
                         if (noidupUserInfoTraceDiags.Exists(x => x.Info == setting))
                         {
-                            var lastItem = noidupUserInfoTraceDiags.Where(x => x.Info == setting).Select(x => x).FirstOrDefault();
+                            var lastItem = noidupUserInfoTraceDiags.Where(x => x.Info == setting).Select(x => x).LastOrDefault();
 
                             if (lastItem?.Value != value)
                             {
@@ -670,8 +671,8 @@ namespace FDMon.Controllers
                 {
                     var cpu = GetEndpointDetailsFromEtl();
 
-                    cpu.OsBuild = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("windows version"))?.Detail);
-                    cpu.Uptime = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("uptime"))?.Detail);
+                    cpu.OsBuild = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("windows version"))?.Detail ?? string.Empty);
+                    cpu.Uptime = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("uptime"))?.Detail ?? string.Empty);
 
                     endpointDetails.Add(cpu);
                     // Files whose session end time is not later than their start time are left out
@@ -689,30 +690,38 @@ namespace FDMon.Controllers
         private EndpointDetailsViewModel GetEndpointDetailsFromEtl()
         {
             // ETWTraceEventSource opens the trace file and reads its header; CpuSpeedMHz,
-            // NumberOfProcessors, OSVersion and PointerSize come from it.
-            var logFile = new ETWTraceEventSource(FilePaths.FirstOrDefault());
-
-            return new EndpointDetailsViewModel
+            // NumberOfProcessors, OSVersion and PointerSize come from it. The file is closed again
+            // once they are read.
+            using (var logFile = new ETWTraceEventSource(FilePaths.FirstOrDefault()))
             {
-                CpuSpeed = logFile.CpuSpeedMHz.ToString(),
-                CpuCores = logFile.NumberOfProcessors.ToString(),
-                OsVersion = logFile.OSVersion.ToString(),
-                Architecture = OsHelpers.GetCpuArchitecture(logFile.PointerSize)
-            };
+                return new EndpointDetailsViewModel
+                {
+                    CpuSpeed = logFile.CpuSpeedMHz.ToString(),
+                    CpuCores = logFile.NumberOfProcessors.ToString(),
+                    OsVersion = logFile.OSVersion.ToString(),
+                    Architecture = OsHelpers.GetCpuArchitecture(logFile.PointerSize)
+                };
+            }
         }
 
         private List<LogFileDetailsViewModel> GetLogFileDetailsFromEtl()
         {
-            // A separate trace source is opened for every path. Session times are converted to
-            // UTC.
+            // A separate trace source is opened for every path and closed once its details are
+            // read. Session times are converted to UTC.
             return FilePaths.Select(logFile => new ETWTraceEventSource(logFile))
-                .Select(source => new LogFileDetailsViewModel
+                .Select(source =>
                 {
-                    StartTime = source.SessionStartTime.ToUniversalTime(),
-                    EndTime = source.SessionEndTime.ToUniversalTime(),
-                    Duration = source.SessionDuration,
-                    Size = source.Size,
-                    Name = source.LogFileName
+                    using (source)
+                    {
+                        return new LogFileDetailsViewModel
+                        {
+                            StartTime = source.SessionStartTime.ToUniversalTime(),
+                            EndTime = source.SessionEndTime.ToUniversalTime(),
+                            Duration = source.SessionDuration,
+                            Size = source.Size,
+                            Name = source.LogFileName
+                        };
+                    }
                 }).ToList();
         }
     }

@@ -12,8 +12,8 @@ namespace FDMon.Helpers
         private static double _fileSize;
         public static double GetFileSizeInMb()
         {
-            // Mixes 1024 and 1000, so 2 097 152 000 bytes gives 2000.
-            return _fileSize / 1024.0 / 1000.0;
+            // Binary megabytes, as the 2 GiB limit: 2 147 483 648 bytes gives 2048.
+            return _fileSize / 1024.0 / 1024.0;
         }
 
         public static bool IsValidFileSize(string[] fileNames)

@@ -600,6 +600,12 @@ namespace FDMon.Views
                     SplashScreenManager.CloseForm();
                 }
             }
+            else if (e.Error != null)
+            {
+                // A failure in the worker is shown, not passed over with partial or empty data.
+                SplashScreenManager.CloseForm();
+                XtraMessageBox.Show(e.Error.Message, @"Error", MessageBoxButtons.OK);
+            }
             else
             {
                 SplashScreenManager.CloseForm();
@@ -698,10 +704,11 @@ namespace FDMon.Views
                 // Both sort changes happen inside one data update, so the rows are re-sorted only
                 // once.
                 gridViewRawLogs.BeginDataUpdate();
-                // Sorting is cleared first, so only the double-clicked column stays sorted. Its
-                // old order is still read afterward to switch between ascending and descending.
+                // The old order is read before sorting is cleared, so only the double-clicked column
+                // stays sorted and it switches between ascending and descending.
+                var sortOrder = column.SortOrder;
                 view.ClearSorting();
-                if (column.SortOrder == ColumnSortOrder.None || column.SortOrder == ColumnSortOrder.Descending)
+                if (sortOrder == ColumnSortOrder.None || sortOrder == ColumnSortOrder.Descending)
                 {
                     column.SortOrder = ColumnSortOrder.Ascending;
                 }

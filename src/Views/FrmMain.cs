@@ -426,14 +426,15 @@ namespace FDMon.Views
         private void barButtonItem9_ItemClick(object sender, ItemClickEventArgs e)
         {
             gridViewRawLogs.ExportToPdf("Log.pdf");
-            var proc = new System.Diagnostics.Process
+            using (var proc = new System.Diagnostics.Process
             {
                 StartInfo = { FileName = "AcroRd32.exe", Arguments = "Log.pdf" }
-            };
-
-            // Start throws if AcroRd32.exe cannot be found; the PDF has already been written by
-            // then.
-            proc.Start();
+            })
+            {
+                // Start throws if AcroRd32.exe cannot be found; the PDF has already been written by
+                // then. Disposing the object leaves the reader running.
+                proc.Start();
+            }
         }
 
         /// <summary>

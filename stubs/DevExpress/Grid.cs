@@ -313,7 +313,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         private readonly Panel _groupStrip = new Panel { Dock = DockStyle.Top, Height = 28, Visible = false };
         private readonly ComboBox _groupBox = new ComboBox { Left = 70, Top = 4, Width = 200, DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly List<GridColumn> _sortedColumns = new List<GridColumn>();
-        private readonly List<GridColumn> _keptInUpdate = new List<GridColumn>();
         private List<object> _allRows = new List<object>();
         private List<object> _rows = new List<object>();
         private PropertyDescriptorCollection _properties;
@@ -323,7 +322,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         private string _filter = string.Empty;
         private GridColumn _groupColumn;
         private int _dataUpdateLevel;
-        private bool _clearSortingPending;
         private bool _refreshPending;
 
         public GridView()
@@ -474,29 +472,17 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             }
 
-            if (_clearSortingPending)
-            {
-                foreach (var column in _sortedColumns.Except(_keptInUpdate).ToList())
-                {
-                    column.ClearSortOrder();
-                    _sortedColumns.Remove(column);
-                }
-
-                _clearSortingPending = false;
-            }
-
-            _keptInUpdate.Clear();
             RefreshRows();
         }
 
         /// <summary>
-        /// Called inside a data update: the columns keep their orders until EndDataUpdate, so a
-        /// handler can still read the order it is about to change.
+        /// Called inside a data update: every column's order is None at once, and the rows are
+        /// re-sorted at EndDataUpdate.
         /// </summary>
         public void ClearSorting()
         {
-            _clearSortingPending = true;
-            _keptInUpdate.Clear();
+            _sortedColumns.ForEach(column => column.ClearSortOrder());
+            _sortedColumns.Clear();
         }
 
         internal void OnColumnSortChanged(GridColumn column)
@@ -509,7 +495,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
             if (_dataUpdateLevel > 0)
             {
-                _keptInUpdate.Add(column);
                 return;
             }
 

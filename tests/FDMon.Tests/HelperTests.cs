@@ -37,7 +37,7 @@ namespace FDMon.Tests
                 Assert.True(FileSelectionHelper.IsValidFile(new[] { small }));
 
                 Assert.True(FileSelectionHelper.IsValidFileSize(new[] { small, small }));
-                Assert.Equal(2 * new FileInfo(small).Length / 1024.0 / 1000.0, FileSelectionHelper.GetFileSizeInMb());
+                Assert.Equal(2 * new FileInfo(small).Length / 1024.0 / 1024.0, FileSelectionHelper.GetFileSizeInMb());
 
                 using (var stream = File.OpenWrite(large))
                 {

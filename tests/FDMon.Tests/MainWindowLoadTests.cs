@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraCharts;
 using DevExpress.XtraGrid;
@@ -51,7 +53,7 @@ namespace FDMon.Tests
             {
                 ui.Drop(TestData.Path("missing.etl"));
 
-                Assert.Equal(new[] { "Selected file cannot be opened with FDMon selected input kind." }, ui.Messages);
+                Assert.Equal(new[] { "Invalid File Selection" }, ui.Messages);
                 Assert.Equal(0, Rows(ui, "rawLogGrid"));
             });
         }
@@ -107,6 +109,23 @@ namespace FDMon.Tests
                 var endpoint = (DataGridView)ui.Get<VGridControl>("endpointDetailsGridControl").Controls[0];
                 Assert.Equal(new object[] { "2904", "8", "10.0.0.0", "10.0.19045", "x64", "2 days 5 hours" },
                     endpoint.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+            });
+        }
+
+        [Fact]
+        public void ReportsThatFail_ShowTheError()
+        {
+            // A queue name with a space puts a word where the queue line's job count is read.
+            var latin1 = Encoding.GetEncoding(28591);
+            var log = Path.Combine(Path.GetTempPath(), "fdmon-queue.etl");
+            var text = latin1.GetString(File.ReadAllBytes(TestData.Path("a.etl")));
+            File.WriteAllBytes(log, latin1.GetBytes(text.Replace("[Upload]", "[Up lod]")));
+            Ui.Run(ui =>
+            {
+                ui.Drop(log);
+
+                Assert.Equal(new[] { "Error" }, ui.Messages);
+                Assert.True(ui.Form.Enabled);
             });
         }
 

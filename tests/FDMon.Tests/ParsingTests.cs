@@ -54,7 +54,7 @@ namespace FDMon.Tests
             Assert.Equal((4300, 4242, "Session::Open", @"src\session.cpp", 120, 1, "svc.exe", "enter", "Entry", "L4", EventType.Entry),
                 (first.ThreadId, first.ProcessId, first.Function, first.File, first.Line, first.SessionId, first.ProcessName, first.Detail, first.OpcodeName, first.Level, first.EventId));
             Assert.Equal(Start.AddMilliseconds(1), first.TimeStamp);
-            Assert.Equal((0.0, 0.0), (first.MsFromFirstEvent, first.MsFromPreviousEvent));
+            Assert.Equal((0.0, 0.0, 1.0), (first.MsFromFirstEvent, first.MsFromPreviousEvent, first.TimeStampRelativeMSec));
 
             var driverInfo = lines[2];
             Assert.Equal((4400, @"Process [C:\Windows\explorer.exe] sent [REQUEST_OPEN]", "Info", EventType.Info),

@@ -109,7 +109,26 @@ namespace FDMon.Tests
 
             var keys = Generate().EnvironmentInfoModel.RegKeys;
 
-            Assert.Equal(new[] { "A", "B", "5" }, keys.Select(k => k.Value));
+            Assert.Equal(new[] { "A", "B", "A", "5" }, keys.Select(k => k.Value));
+        }
+
+        [Fact]
+        public void GenerateReports_ReadsTheLogFileAndLeavesEmptyWhatDiagnosticsOfAnotherShapeLack()
+        {
+            Add(0, EventType.Info, 1, Diagnostics, "Key without brackets");
+            Add(1, EventType.Info, 1, Diagnostics, "Queue stopped");
+            var reports = new ReportController();
+
+            reports.GenerateReports(_lines, new[] { TestData.Path("a.etl") }, new BackgroundWorker { WorkerReportsProgress = true }, new DoWorkEventArgs(null));
+
+            var environment = reports.EnvironmentInfoModel;
+            var key = Assert.Single(environment.RegKeys);
+            Assert.Equal((string.Empty, string.Empty), (key.Info, key.Value));
+            var queue = Assert.Single(environment.Queues);
+            Assert.Equal((string.Empty, 0, string.Empty), (queue.Info, queue.Jobs, queue.State));
+            var endpoint = Assert.Single(environment.LoggingInfo);
+            Assert.Equal(("2904", string.Empty, string.Empty), (endpoint.CpuSpeed, endpoint.OsBuild, endpoint.Uptime));
+            Assert.Equal(TestData.Path("a.etl"), Assert.Single(environment.LogFileDetails).Name);
         }
 
         [Fact]
