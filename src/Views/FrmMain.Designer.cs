@@ -23,20 +23,20 @@ namespace FDMon.Views
         {
             components = new System.ComponentModel.Container();
             bar2 = new Bar();
-            barSubItem1 = new BarSubItem();
+            barSubItemFile = new BarSubItem();
             btnOpenFile = new BarButtonItem();
             btnClearLog = new BarButtonItem();
-            barSubItem2 = new BarSubItem();
-            barButtonItem9 = new BarButtonItem();
-            barButtonItem8 = new BarButtonItem();
+            barSubItemExport = new BarSubItem();
+            barButtonItemExportPdf = new BarButtonItem();
+            barButtonItemExit = new BarButtonItem();
             barSubItemEdit = new BarSubItem();
             barButtonItemCopySelectedLines = new BarButtonItem();
             barButtonItemOpenInNewTab = new BarButtonItem();
-            barSubItem7 = new BarSubItem();
+            barSubItemFilters = new BarSubItem();
             btnDropDownSaveFilter = new BarButtonItem();
             btnDropDownImportFilter = new BarButtonItem();
-            barButtonItem13 = new BarButtonItem();
-            barSubItem9 = new BarSubItem();
+            btnDropDownFilterInNewTab = new BarButtonItem();
+            barSubItemHelp = new BarSubItem();
             barButtonItemAbout = new BarButtonItem();
             masterTabControl = new XtraTabControl();
             tabRawLog = new XtraTabPage();
@@ -52,7 +52,7 @@ namespace FDMon.Views
             btnMultiSelectInNewTab = new SimpleButton();
             btnExportFilter = new SimpleButton();
             btnImportFilter = new SimpleButton();
-            label1 = new Label();
+            lblFilters = new Label();
             cmbImportFilter = new LookUpEdit();
             rawLogGrid = new GridControl();
             gridViewRawLogs = new GridView();
@@ -121,19 +121,19 @@ namespace FDMon.Views
             //
             // bar2
             //
-            bar2.Items.AddRange(new ToolStripItem[] { barSubItem1, barSubItemEdit, barSubItem7, barSubItem9 });
-            barSubItem1.Text = Resources.MENU_FILE;
-            barSubItem1.DropDownItems.AddRange(new ToolStripItem[] { btnOpenFile, btnClearLog, barSubItem2, barButtonItem8 });
+            bar2.Items.AddRange(new ToolStripItem[] { barSubItemFile, barSubItemEdit, barSubItemFilters, barSubItemHelp });
+            barSubItemFile.Text = Resources.MENU_FILE;
+            barSubItemFile.DropDownItems.AddRange(new ToolStripItem[] { btnOpenFile, btnClearLog, barSubItemExport, barButtonItemExit });
             btnOpenFile.Text = Resources.MENU_OPEN;
             btnOpenFile.ItemClick += btnOpenFile_ItemClick;
             btnClearLog.Text = "Clear log";
             btnClearLog.ItemClick += btnClearLog_ItemClick;
-            barSubItem2.Text = Resources.MENU_EXPORT;
-            barSubItem2.DropDownItems.Add(barButtonItem9);
-            barButtonItem9.Text = Resources.MENU_PDF;
-            barButtonItem9.ItemClick += barButtonItem9_ItemClick;
-            barButtonItem8.Text = Resources.MENU_EXIT;
-            barButtonItem8.ItemClick += barButtonItem8_ItemClick;
+            barSubItemExport.Text = Resources.MENU_EXPORT;
+            barSubItemExport.DropDownItems.Add(barButtonItemExportPdf);
+            barButtonItemExportPdf.Text = Resources.MENU_PDF;
+            barButtonItemExportPdf.ItemClick += barButtonItemExportPdf_ItemClick;
+            barButtonItemExit.Text = Resources.MENU_EXIT;
+            barButtonItemExit.ItemClick += barButtonItemExit_ItemClick;
             barSubItemEdit.Text = "Edit";
             barSubItemEdit.DropDownItems.AddRange(new ToolStripItem[] { barButtonItemCopySelectedLines, barButtonItemOpenInNewTab });
             barButtonItemCopySelectedLines.Text = "Copy selected lines";
@@ -142,17 +142,17 @@ namespace FDMon.Views
             barButtonItemOpenInNewTab.Text = Resources.MENU_OPEN_NEW_TAB;
             barButtonItemOpenInNewTab.Enabled = false;
             barButtonItemOpenInNewTab.ItemClick += barButtonItemOpenInNewTab_ItemClick;
-            barSubItem7.Text = Resources.MENU_FILTERS;
-            barSubItem7.DropDownItems.AddRange(new ToolStripItem[] { btnDropDownSaveFilter, btnDropDownImportFilter, barButtonItem13 });
+            barSubItemFilters.Text = Resources.MENU_FILTERS;
+            barSubItemFilters.DropDownItems.AddRange(new ToolStripItem[] { btnDropDownSaveFilter, btnDropDownImportFilter, btnDropDownFilterInNewTab });
             btnDropDownSaveFilter.Text = Resources.MENU_EXPORT_FILTER;
             btnDropDownSaveFilter.Enabled = false;
-            btnDropDownSaveFilter.ItemClick += btnSaveFilter_ItemClick;
+            btnDropDownSaveFilter.ItemClick += btnDropDownSaveFilter_ItemClick;
             btnDropDownImportFilter.Text = Resources.MENU_IMPORT_FILTER;
-            btnDropDownImportFilter.ItemClick += btnImportFilter_ItemClick;
-            barButtonItem13.Text = "Filter in new tab";
-            barButtonItem13.ItemClick += btnShowFilterInNewTab_ItemClick;
-            barSubItem9.Text = Resources.MENU_HELP;
-            barSubItem9.DropDownItems.Add(barButtonItemAbout);
+            btnDropDownImportFilter.ItemClick += btnDropDownImportFilter_ItemClick;
+            btnDropDownFilterInNewTab.Text = "Filter in new tab";
+            btnDropDownFilterInNewTab.ItemClick += btnDropDownFilterInNewTab_ItemClick;
+            barSubItemHelp.Text = Resources.MENU_HELP;
+            barSubItemHelp.DropDownItems.Add(barButtonItemAbout);
             barButtonItemAbout.Text = Resources.MENU_ABOUT;
             barButtonItemAbout.ItemClick += barButtonItemAbout_ItemClick;
             //
@@ -179,7 +179,7 @@ namespace FDMon.Views
             tableLayoutPanel1.Controls.AddRange(new Control[]
             {
                 btnOpenFilterEditor, btnShowFindPanel, btnShowGroupPanel, btnAdjustColumnsWidth, btnShowFilterInNewTab,
-                btnMultiSelectInNewTab, btnExportFilter, btnImportFilter, label1, cmbImportFilter
+                btnMultiSelectInNewTab, btnExportFilter, btnImportFilter, lblFilters, cmbImportFilter
             });
             foreach (Control control in tableLayoutPanel1.Controls)
             {
@@ -196,17 +196,17 @@ namespace FDMon.Views
             btnAdjustColumnsWidth.Click += btnAdjustColumnsWidth_Click;
             btnShowFilterInNewTab.Text = "Filter in new tab";
             btnShowFilterInNewTab.Enabled = false;
-            btnShowFilterInNewTab.Click += btnOpenFilterInNewTab_Click;
+            btnShowFilterInNewTab.Click += btnShowFilterInNewTab_Click;
             btnMultiSelectInNewTab.Text = "Selection in new tab";
             btnMultiSelectInNewTab.Enabled = false;
-            btnMultiSelectInNewTab.Click += simpleButton1_Click;
+            btnMultiSelectInNewTab.Click += btnMultiSelectInNewTab_Click;
             btnExportFilter.Text = "Export filter";
             btnExportFilter.Enabled = false;
             btnExportFilter.Click += btnExportFilter_Click;
             btnImportFilter.Text = "Import filter";
             btnImportFilter.Click += btnImportFilter_Click;
-            label1.Text = Resources.LABEL_FILTERS;
-            label1.TextAlign = ContentAlignment.BottomLeft;
+            lblFilters.Text = Resources.LABEL_FILTERS;
+            lblFilters.TextAlign = ContentAlignment.BottomLeft;
             cmbImportFilter.Enabled = false;
             cmbImportFilter.Properties.NullText = Resources.FILTERS_PLACEHOLDER;
             cmbImportFilter.Properties.Closed += cmbImportFilter_Properties_Closed;
@@ -234,9 +234,9 @@ namespace FDMon.Views
                 colFunction = new GridColumn { FieldName = "Function" },
                 colDetail = new GridColumn { FieldName = "Detail" }
             });
-            gridViewRawLogs.CustomDrawRowIndicator += GridView1_CustomDrawRowIndicator;
-            gridViewRawLogs.SelectionChanged += gridView1_SelectionChanged;
-            gridViewRawLogs.ColumnFilterChanged += gridView1_ColumnFilterChanged;
+            gridViewRawLogs.CustomDrawRowIndicator += gridViewRawLogs_CustomDrawRowIndicator;
+            gridViewRawLogs.SelectionChanged += gridViewRawLogs_SelectionChanged;
+            gridViewRawLogs.ColumnFilterChanged += gridViewRawLogs_ColumnFilterChanged;
             gridViewRawLogs.MouseDown += gridViewRawLogs_MouseDown;
             //
             // reportsTabControl

@@ -149,7 +149,7 @@ namespace FDMon.Views
             }
         }
 
-        private void FrequentDriverMessages_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void FrequentDriverMessagesModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName != nameof(_rawLogController.ReportController.FrequentDriverMessagesModel.FrequentDriverMessages))
             {
@@ -258,28 +258,28 @@ namespace FDMon.Views
                 // dispose the old instant-feedback source and detach the grid from it.
                 if (!_isFirstLoad)
                 {
-                    _pLinqInstantFeedbackSource1?.Dispose();
-                    _pLinqInstantFeedbackSource1 = null;
+                    _pLinqInstantFeedbackSource?.Dispose();
+                    _pLinqInstantFeedbackSource = null;
                     rawLogGrid.DataSource = null;
                 }
                 // Rows start in ascending TimeStamp order, so a fresh load shows the log in the
                 // order it was written.
-                _pLinqInstantFeedbackSource1 = new PLinqInstantFeedbackSource { DefaultSorting = "TimeStamp ASC" };
-                _pLinqInstantFeedbackSource1.GetEnumerable += PLinqInstantFeedbackSource1_GetEnumerable;
+                _pLinqInstantFeedbackSource = new PLinqInstantFeedbackSource { DefaultSorting = "TimeStamp ASC" };
+                _pLinqInstantFeedbackSource.GetEnumerable += PLinqInstantFeedbackSource_GetEnumerable;
 
-                rawLogGrid.DataSource = _pLinqInstantFeedbackSource1;
+                rawLogGrid.DataSource = _pLinqInstantFeedbackSource;
             }
             finally
             {
                 rawLogGrid.EndUpdate();
                 tabRawLog.PageEnabled = true;
-                // This flag and the zeroed counter make GridView1_AsyncCompleted fit the column
-                // widths once, and only after this new source has finished loading.
+                // This flag and the zeroed counter make gridViewRawLogs_AsyncCompleted fit the
+                // column widths once, and only after this new source has finished loading.
                 _isNewDataSourceLoad = true;
-                _asyncLoadfireCount = 0;
+                _asyncLoadFireCount = 0;
                 // The handler removes itself after it runs, so adding it again on each load leaves
                 // at most one active subscription.
-                gridViewRawLogs.AsyncCompleted += GridView1_AsyncCompleted;
+                gridViewRawLogs.AsyncCompleted += gridViewRawLogs_AsyncCompleted;
                 // The first load has no old data to release; it only clears the flag, so every
                 // later load compacts memory.
                 if (!_isFirstLoad)
@@ -293,7 +293,7 @@ namespace FDMon.Views
             }
         }
 
-        private void GridView1_CustomDrawRowIndicator(object sender,
+        private void gridViewRawLogs_CustomDrawRowIndicator(object sender,
             RowIndicatorCustomDrawEventArgs e)
         {
             if (e.Info.IsRowIndicator)
@@ -309,7 +309,7 @@ namespace FDMon.Views
         /// The grid raises this when it needs rows; it reads RawLogLines at that moment, so it
         /// always shows the most recently parsed lines.
         /// </summary>
-        private void PLinqInstantFeedbackSource1_GetEnumerable(object sender, GetEnumerableEventArgs e)
+        private void PLinqInstantFeedbackSource_GetEnumerable(object sender, GetEnumerableEventArgs e)
         {
             e.Source = null;
             e.Source = _rawLogController.RawLogModel.RawLogLines;
@@ -399,7 +399,7 @@ namespace FDMon.Views
             masterTabControl.TabPages.Add(xtraTabPage1);
             // The close handler is added again on every call, so each new tab adds one more
             // subscription to CloseButtonClick.
-            masterTabControl.CloseButtonClick += xtraTabControl1_CloseButtonClick;
+            masterTabControl.CloseButtonClick += masterTabControl_CloseButtonClick;
 
             view.RowStyle += FilterView_RowStyle;
         }
@@ -499,14 +499,14 @@ namespace FDMon.Views
         /// AsyncCompleted fires more than once for a new source; widths are fitted only from the
         /// second firing on, and the handler then unsubscribes so user changes to widths are kept.
         /// </summary>
-        private void GridView1_AsyncCompleted(object sender, EventArgs e)
+        private void gridViewRawLogs_AsyncCompleted(object sender, EventArgs e)
         {
             // The counter goes up on every firing, even when no new source is loading, and only
             // UpdateRawLogGrid sets it back to zero.
-            _asyncLoadfireCount++;
+            _asyncLoadFireCount++;
             if (!_isNewDataSourceLoad) return;
-            if (_asyncLoadfireCount < 2) return;
-            gridViewRawLogs.AsyncCompleted -= GridView1_AsyncCompleted;
+            if (_asyncLoadFireCount < 2) return;
+            gridViewRawLogs.AsyncCompleted -= gridViewRawLogs_AsyncCompleted;
             AdjustColumnsWidth();
             _isNewDataSourceLoad = false;
         }
@@ -536,7 +536,7 @@ namespace FDMon.Views
             
         }
 
-        private void btnOpenFilterInNewTab_Click(object sender, EventArgs e)
+        private void btnShowFilterInNewTab_Click(object sender, EventArgs e)
         {
             ShowFilterInNewTab(FilterType.Filtering);
         }
@@ -615,12 +615,12 @@ namespace FDMon.Views
             }
         }
 
-        private void simpleButton1_Click(object sender, EventArgs e)
+        private void btnMultiSelectInNewTab_Click(object sender, EventArgs e)
         {
             ShowFilterInNewTab(FilterType.MultiSelect);
         }
 
-        private void gridView1_SelectionChanged(object sender, SelectionChangedEventArgs e) 
+        private void gridViewRawLogs_SelectionChanged(object sender, SelectionChangedEventArgs e) 
         {
             btnMultiSelectInNewTab.Enabled = gridViewRawLogs.GetSelectedRows().Any();
             barButtonItemCopySelectedLines.Enabled = gridViewRawLogs.GetSelectedRows().Length > 0;
@@ -649,7 +649,7 @@ namespace FDMon.Views
             gridViewRawLogs.ActiveFilterString = (string)cmbImportFilter.EditValue;
         }
 
-        private void gridView1_ColumnFilterChanged(object sender, EventArgs e)
+        private void gridViewRawLogs_ColumnFilterChanged(object sender, EventArgs e)
         {
             // ActiveFilterString.Any() is true only for a non-empty filter, so these actions need
             // a filter to be present.

@@ -28,10 +28,10 @@ namespace FDMon.Views
         private bool _isFirstLoad = true;
         private readonly RawLogController _rawLogController;
         private readonly FilterController _filterController;
-        private PLinqInstantFeedbackSource _pLinqInstantFeedbackSource1;
+        private PLinqInstantFeedbackSource _pLinqInstantFeedbackSource;
         private const string LayoutSettingsFileName = "MainGridLayout.xml";
         private bool _isNewDataSourceLoad;
-        private int _asyncLoadfireCount;
+        private int _asyncLoadFireCount;
         private int _filterTabCount;
         private int[] _multiSelectRows = new int[0];
 
@@ -121,7 +121,7 @@ namespace FDMon.Views
         private ChartControl frequentCallsChart;
         private ChartControl longestCallsReportChart;
         private BarButtonItem btnOpenFile;
-        private BarSubItem barSubItem1;
+        private BarSubItem barSubItemFile;
         private FileSystemWatcher fileSystemWatcher1;
         private BarEditItem barEditItem1;
         private RepositoryItemGridLookUpEdit repositoryItemGridLookUpEdit1;
@@ -133,11 +133,11 @@ namespace FDMon.Views
         private RepositoryItemLookUpEdit repositoryItemLookUpEdit1;
         private BarEditItem barEditItem4;
         private RepositoryItemMarqueeProgressBar repositoryItemMarqueeProgressBar1;
-        private BarSubItem barSubItem2;
+        private BarSubItem barSubItemExport;
         private BarButtonItem barButtonItem6;
-        private BarButtonItem barButtonItem8;
+        private BarButtonItem barButtonItemExit;
         private BarSubItem barSubItem4;
-        private BarButtonItem barButtonItem9;
+        private BarButtonItem barButtonItemExportPdf;
         private BarButtonItem barButtonItem10;
         private BarButtonItem barButtonItem11;
         private BarButtonItem barButtonItem12;
@@ -157,7 +157,7 @@ namespace FDMon.Views
         private BarListItem barListItem1;
         private BarButtonItem barButtonItem16;
         private RepositoryItemTextEdit repositoryItemTextEdit1;
-        private BarSubItem barSubItem7;
+        private BarSubItem barSubItemFilters;
         private BarButtonItem btnDropDownSaveFilter;
         private BarButtonItem btnDropDownImportFilter;
         private BarButtonItem barButtonItem20;
@@ -177,7 +177,7 @@ namespace FDMon.Views
         private RepositoryItemComboBox repositoryItemComboBox1;
         private BarEditItem barEditItem7;
         private RepositoryItemComboBox repositoryItemComboBox2;
-        private BarButtonItem barButtonItem13;
+        private BarButtonItem btnDropDownFilterInNewTab;
         private GridControl rawLogGrid;
         private GridView gridViewRawLogs;
         private GridColumn colThreadId;
@@ -284,12 +284,12 @@ namespace FDMon.Views
         private BarButtonItem barButtonItemOpenInNewTab;
         private BarButtonItem barButtonItem19;
         private BarButtonItem barButtonItem22;
-        private BarSubItem barSubItem9;
+        private BarSubItem barSubItemHelp;
         private BarSubItem barSubItem10;
         private BarButtonItem barButtonItemAbout;
         private BarButtonItem barButtonItem18;
         private LookUpEdit cmbImportFilter;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblFilters;
         private BarSubItem barSubItemEdit;
         private BarButtonItem barButtonItemCopySelectedLines;
 
@@ -320,7 +320,7 @@ namespace FDMon.Views
             _rawLogController.ReportController.IncompleteCallsModel.PropertyChanged += IncompleteCallsModel_PropertyChanged;
             _rawLogController.ReportController.NoisiestTraceLinesModel.PropertyChanged += NoisiestTraceLinesModel_PropertyChanged;
             _rawLogController.ReportController.LongestDriverCallsModel.PropertyChanged += LongestDriverCallsModel_PropertyChanged;
-            _rawLogController.ReportController.FrequentDriverMessagesModel.PropertyChanged += FrequentDriverMessages_PropertyChanged;
+            _rawLogController.ReportController.FrequentDriverMessagesModel.PropertyChanged += FrequentDriverMessagesModel_PropertyChanged;
             _rawLogController.ReportController.FreqProcDriverCallsModel.PropertyChanged += FreqProcDriverCallsModel_PropertyChanged;
             // RawLogModel notifies for both the line collection and the file paths;
             // RawLogModel_PropertyChanged tells them apart by property name.
@@ -413,7 +413,7 @@ namespace FDMon.Views
             _rawLogController.OpenDialog();
         }
 
-        private void barButtonItem8_ItemClick(object sender, ItemClickEventArgs e)
+        private void barButtonItemExit_ItemClick(object sender, ItemClickEventArgs e)
         {
             Close();
         }
@@ -423,7 +423,7 @@ namespace FDMon.Views
         /// directory, overwriting any earlier export, then opens it with AcroRd32.exe found by
         /// name.
         /// </summary>
-        private void barButtonItem9_ItemClick(object sender, ItemClickEventArgs e)
+        private void barButtonItemExportPdf_ItemClick(object sender, ItemClickEventArgs e)
         {
             gridViewRawLogs.ExportToPdf("Log.pdf");
             using (var proc = new System.Diagnostics.Process
@@ -441,7 +441,7 @@ namespace FDMon.Views
         /// Saves the grid's current filter expression as a string; an empty string is passed
         /// through when no filter is active.
         /// </summary>
-        private void btnSaveFilter_ItemClick(object sender, ItemClickEventArgs e)
+        private void btnDropDownSaveFilter_ItemClick(object sender, ItemClickEventArgs e)
         {
             _filterController.SaveFilter(gridViewRawLogs.ActiveFilterString);
         }
@@ -450,7 +450,7 @@ namespace FDMon.Views
         /// GetFilter loads into the filter model, and the import combo is filled in
         /// FilterModel_PropertyChanged, not here.
         /// </summary>
-        private void btnImportFilter_ItemClick(object sender, ItemClickEventArgs e)
+        private void btnDropDownImportFilter_ItemClick(object sender, ItemClickEventArgs e)
         {
             _filterController.GetFilter();
         }
@@ -460,7 +460,7 @@ namespace FDMon.Views
         /// already hidden returns early, so a second click on the same page cannot decrement
         /// _filterTabCount twice.
         /// </summary>
-        private void xtraTabControl1_CloseButtonClick(object sender, EventArgs e)
+        private void masterTabControl_CloseButtonClick(object sender, EventArgs e)
         {
             if (!(e is ClosePageButtonEventArgs args))
             {
@@ -483,7 +483,7 @@ namespace FDMon.Views
             // any page being hidden.
             _filterTabCount--;
         }
-        private void btnShowFilterInNewTab_ItemClick(object sender, ItemClickEventArgs e)
+        private void btnDropDownFilterInNewTab_ItemClick(object sender, ItemClickEventArgs e)
         {
             ShowFilterInNewTab(FilterType.Filtering);
         }

@@ -209,7 +209,7 @@ namespace FDMon.Tests
                     PressHeader(ui, "LineSequence");
                     captions = ui.RawView.Columns.Select(c => c.FieldName).ToArray();
 
-                    ui.Click("barButtonItem9");
+                    ui.Click("barButtonItemExportPdf");
                 });
 
                 var pdf = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Path.Combine(folder, "Log.pdf")));
@@ -247,12 +247,12 @@ namespace FDMon.Tests
                     ui.RawView.ActiveFilterString = "[Level] = 'L1'";
 
                     ui.Answer = DialogResult.Cancel;
-                    ui.Click("barButtonItem8");
+                    ui.Click("barButtonItemExit");
                     Assert.True(ui.Form.Visible);
                     Assert.False(File.Exists(layout));
 
                     ui.Answer = DialogResult.OK;
-                    ui.Click("barButtonItem8");
+                    ui.Click("barButtonItemExit");
                     Assert.Equal(new[] { "Confirmation", "Confirmation" }, ui.Messages);
                 });
 
