@@ -311,7 +311,6 @@ namespace FDMon.Views
         /// </summary>
         private void PLinqInstantFeedbackSource_GetEnumerable(object sender, GetEnumerableEventArgs e)
         {
-            e.Source = null;
             e.Source = _rawLogController.RawLogModel.RawLogLines;
             if (!_isFirstLoad)
             {
@@ -348,15 +347,14 @@ namespace FDMon.Views
                 {
                     tabName = "Selection";
                     tabToolTip = "Multiline selection";
-                    var selrows = new System.Collections.ArrayList();
-                    foreach (var sr in gridViewRawLogs.GetSelectedRows())
+                    var selectedRows = new System.Collections.ArrayList();
+                    foreach (var rowHandle in gridViewRawLogs.GetSelectedRows())
                     {
                         // Negative handles are group rows and have no data item, so they are left
                         // out of the selection copy.
-                        if (sr >= 0)
+                        if (rowHandle >= 0)
                         {
-                            var item = gridViewRawLogs.GetRow(sr);
-                            selrows.Add(item);
+                            selectedRows.Add(gridViewRawLogs.GetRow(rowHandle));
                         }
                     }
                     
@@ -366,7 +364,7 @@ namespace FDMon.Views
                     }
                     finally
                     {
-                        grid.DataSource = selrows;
+                        grid.DataSource = selectedRows;
                         grid.EndUpdate();
                     }
 
@@ -374,7 +372,7 @@ namespace FDMon.Views
                 }
             }
             grid.Dock = DockStyle.Fill;
-            var xtraTabPage1 = new XtraTabPage
+            var tabPage = new XtraTabPage
             {
                 Name = $"tab{_filterTabCount}",
                 Text = tabName + " " + _filterTabCount,
@@ -395,8 +393,8 @@ namespace FDMon.Views
             // Adding the grid to the form first and then to the tab page moves it, because a
             // control has only one parent.
             Controls.Add(grid);
-            xtraTabPage1.Controls.Add(grid);
-            masterTabControl.TabPages.Add(xtraTabPage1);
+            tabPage.Controls.Add(grid);
+            masterTabControl.TabPages.Add(tabPage);
             // The close handler is added again on every call, so each new tab adds one more
             // subscription to CloseButtonClick.
             masterTabControl.CloseButtonClick += masterTabControl_CloseButtonClick;
@@ -457,12 +455,12 @@ namespace FDMon.Views
                 // Rows that are not MyEvent instances, such as group rows, are skipped.
                 if (!(gridViewRawLogs
                         .DataController
-                        .GetRow(i) is MyEvent v))
+                        .GetRow(i) is MyEvent myEvent))
                 {
                     continue;
                 }
-                var detail = v.Detail.ToLower();
-                var function = v.Function.ToLower();
+                var detail = myEvent.Detail.ToLower();
+                var function = myEvent.Function.ToLower();
                 // The match ignores case and looks at Detail first, then Function. An empty val
                 // matches the first row that is looked at.
                 if(detail.Contains(val.ToLower()))
@@ -714,7 +712,7 @@ namespace FDMon.Views
                 }
                 else
                 {
-                    hitInfo.Column.SortOrder = ColumnSortOrder.Descending;
+                    column.SortOrder = ColumnSortOrder.Descending;
                 }
                 gridViewRawLogs.EndDataUpdate();
             }
@@ -728,9 +726,7 @@ namespace FDMon.Views
 
         private void rawLogGrid_DoubleClick(object sender, EventArgs e)
         {
-            GridView view = gridViewRawLogs;
-            int rowHandle = view.FocusedRowHandle;
-            view.SelectRow(rowHandle);
+            gridViewRawLogs.SelectRow(gridViewRawLogs.FocusedRowHandle);
         }
 
         protected override void Dispose(bool disposing)

@@ -333,8 +333,8 @@ namespace FDMon.Views
         {
             // FileDrop data is an array of paths, so dropping several files passes them all to the
             // controller at once.
-            var file = (string[])e.Data.GetData(DataFormats.FileDrop);
-            _rawLogController.SetFilePath(file);
+            var filePaths = (string[])e.Data.GetData(DataFormats.FileDrop);
+            _rawLogController.SetFilePath(filePaths);
         }
 
         /// <summary>
@@ -512,17 +512,17 @@ namespace FDMon.Views
                 return;
             }
 
-            var tempFilterCollection = _filterController.FilterModel.FilterCollection;
+            var filterCollection = _filterController.FilterModel.FilterCollection;
             // DataSource and EditValue are cleared before rebinding so the lookup reloads from the
             // new collection and no stale selection stays, even when the same collection instance
             // is set again.
             cmbImportFilter.Properties.DataSource = null;
             cmbImportFilter.EditValue = null;
-            cmbImportFilter.Properties.DataSource = tempFilterCollection;
+            cmbImportFilter.Properties.DataSource = filterCollection;
             cmbImportFilter.Enabled = true;
             // The null text shows the loaded count, for example "3" when three filters were
             // imported, until a filter is picked.
-            cmbImportFilter.Properties.NullText = string.Format(Properties.Resources.FrmMain_FilterModel_PropertyChanged__0__filters_loaded, tempFilterCollection.Count);
+            cmbImportFilter.Properties.NullText = string.Format(Properties.Resources.FrmMain_FilterModel_PropertyChanged__0__filters_loaded, filterCollection.Count);
         }
 
         /// <summary>
