@@ -15,17 +15,6 @@ namespace FDMon.Controllers
     public class ReportController
     {
         /// <summary>
-        /// Event ids the switch in GenerateReports dispatches on; events with any other id are
-        /// ignored.
-        /// </summary>
-        private const TraceEventID MyMethodFunc11On = (TraceEventID)110;
-        private const TraceEventID MyMethodTwoOff = (TraceEventID)104;
-        private const TraceEventID MyMethodThreeOn = (TraceEventID)111;
-        private const TraceEventID MyMethodZeroOn = (TraceEventID)101;
-        private const TraceEventID MyMethodFourOff = (TraceEventID)103;
-        private const TraceEventID MyMethodNinetyOn = (TraceEventID)102;
-
-        /// <summary>
         /// Keyed by function name. Item1 is the number of enter events and Item2 is the summed
         /// duration in ticks of the matched exits.
         /// </summary>
@@ -89,23 +78,25 @@ namespace FDMon.Controllers
                 {
                     var eventData = EventStatsHelper.GetEventData(myEvent);
 
+                    // Events with an id the switch does not list are ignored.
                     switch (myEvent.EventId)
                     {
-                        case MyMethodFunc11On:
+                        case EventType.Entry:
                             NoisiestTraceLinesUpdateOnEnterExit(myEvent.Function);
                             // Every enter event adds one call with zero time. Time is added only
                             // when a matching exit arrives.
-                            FreequentCallsUpdateOnEnter(1, 0, myEvent.Function);
+                            FrequentCallsUpdateOnEnter(1, 0, myEvent.Function);
 
                             IncompleteCallsUpdateOnEnter(myEvent, eventData);
                             break;
-                        case MyMethodTwoOff:
-                        // Both exit event ids use the same matching against the thread's stack.
-                        case MyMethodThreeOn:
+                        case EventType.Critical:
+                        // Critical events go through the same matching against the thread's stack
+                        // as exits.
+                        case EventType.Exit:
                             NoisiestTraceLinesUpdateOnEnterExit(myEvent.Function);
                             IncompleteCallsUpdateOnExit(myEvent, myEvent.Function, myEvent.ThreadId, eventData);
                             break;
-                        case MyMethodZeroOn:
+                        case EventType.Info:
                             // Only trace diagnostic lines are kept for the environment report; all
                             // other events of this id only count toward the noisiest trace lines.
                             if (myEvent.Function.Contains("TraceDiagnosticsInformation"))
@@ -117,10 +108,10 @@ namespace FDMon.Controllers
                             // open driver call on the same thread. A Stack enumerates from top to
                             // bottom, so First() returns the most recently entered driver frame.
                             // This path only runs when the thread has at least one open frame.
-                            if (EventStatsHelper.IsDriverCall(myEvent.Function) && EventStatsHelper.IsCallingAprocess(myEvent.Detail)
+                            if (EventStatsHelper.IsDriverCall(myEvent.Function) && EventStatsHelper.IsCallingAProcess(myEvent.Detail)
                                 && IncompleteCalls.ContainsKey(myEvent.ThreadId) && EventStatsHelper.StackHasValue(IncompleteCalls[myEvent.ThreadId].Count))
                             {
-                                var stk = IncompleteCalls[myEvent.ThreadId];
+                                var stack = IncompleteCalls[myEvent.ThreadId];
                                 // Tokens are split on space, backslash and square brackets;
                                 // GetDriverMessage and GetProcessName pick their parts from this
                                 // array.
@@ -128,7 +119,7 @@ namespace FDMon.Controllers
                                 // The cast holds because IncompleteCallsUpdateOnEnter pushes a
                                 // DriverData for every function that IsDriverCall accepts. First()
                                 // throws if the stack holds no driver frame.
-                                var driver = (DriverData) stk.Where(x => EventStatsHelper.IsDriverCall(x.Function)).Select(x=> x).First();
+                                var driver = (DriverData) stack.Where(x => EventStatsHelper.IsDriverCall(x.Function)).First();
 
                                 if (myEvent.Detail != null)
                                 {
@@ -139,10 +130,10 @@ namespace FDMon.Controllers
 
                             NoisiestTraceLinesUpdateOnEnterExit(myEvent.Function);
                             break;
-                        case MyMethodFourOff:
+                        case EventType.Error:
                             NoisiestTraceLinesUpdateOnEnterExit(myEvent.Function);
                             break;
-                        case MyMethodNinetyOn:
+                        case EventType.Warning:
                             NoisiestTraceLinesUpdateOnEnterExit(myEvent.Function);
                             break;
                     }
@@ -199,7 +190,7 @@ namespace FDMon.Controllers
 
                 if(EventStatsHelper.IsDriverCall(myEvent.Function))
                 {
-                    newStack.Push((EventData) driverData);
+                    newStack.Push(driverData);
                 }
                 else
                 {
@@ -214,7 +205,7 @@ namespace FDMon.Controllers
                 {
                     if (EventStatsHelper.IsDriverCall(myEvent.Function))
                     {
-                        IncompleteCalls[myEvent.ThreadId].Push((EventData) driverData);
+                        IncompleteCalls[myEvent.ThreadId].Push(driverData);
                     }
                     else
                     {
@@ -227,7 +218,7 @@ namespace FDMon.Controllers
         private void FrequentCallsUpdateOnExit(string functionName, long duration)
         {
             // Time is added only to functions that already have an entry from an enter event. The
-            // call count is never changed here; only FreequentCallsUpdateOnEnter increments it.
+            // call count is never changed here; only FrequentCallsUpdateOnEnter increments it.
             if (FrequentCalls.ContainsKey(functionName))
             {
                 var existingPair = FrequentCalls[functionName];
@@ -244,7 +235,7 @@ namespace FDMon.Controllers
             LongestCalls.Add(new Tuple<long, EventData>(duration, eventData));
         }
 
-        private void FreequentCallsUpdateOnEnter(int initialCount, long zeroTime, string functionName)
+        private void FrequentCallsUpdateOnEnter(int initialCount, long zeroTime, string functionName)
         {
             if (!FrequentCalls.ContainsKey(functionName))
             {
@@ -286,44 +277,43 @@ namespace FDMon.Controllers
 
                 if (EventStatsHelper.StackHasValue(stack.Count))
                 {
-                    var functionOff = myEvent;
                     var functionCallOn = stack.Peek();
                     var functionCallerLineNo = functionCallOn.LineNumber;
 
                     // An exit is matched only against the top frame of its thread. If the function
                     // differs, nothing is popped and no duration is recorded, so the event counts
                     // only toward the noisiest trace lines.
-                    if (functionCallOn.Function == functionOff.Function)
+                    if (functionCallOn.Function == myEvent.Function)
                     {
                         // The duration is taken while the entry frame is still on the stack, and
                         // the stack is popped only afterwards.
-                        var duration = EventStatsHelper.GetEventDuration(functionOff, functionCallOn);
+                        var duration = EventStatsHelper.GetEventDuration(myEvent, functionCallOn);
 
                         if(EventStatsHelper.IsDriverCall(functionCallOn.Function))
                         {
-                            if (functionCallOn is DriverData x )
+                            if (functionCallOn is DriverData driverData)
                             {
                                 // A driver call reaches the driver reports only if a
                                 // process-calling event set its Process while the call was open.
                                 // Otherwise it appears only in the longest calls.
-                                if(x.Process != null)
+                                if(driverData.Process != null)
                                     LongestDriverCalls.Add(new LongestDriverCallsViewModel
                                     {
-                                        DriverMessage = x.Message,
-                                        CallingProcessName = x.Process,
+                                        DriverMessage = driverData.Message,
+                                        CallingProcessName = driverData.Process,
                                         Duration = EventStatsHelper.GetMsFromTicks(duration),
                                         ThreadId = myEvent.ThreadId,
                                         CallerLine = functionCallerLineNo,
-                                        ExitLine = functionOff.LineSequence
+                                        ExitLine = myEvent.LineSequence
                                     });
 
                             }
                         }
 
-                            // Both the longest-calls list and the frequent-calls totals use the
-                            // raw tick duration; conversion to milliseconds or seconds happens
-                            // when the reports are built.
-                            LongestCallsUpdateListOnExit(eventData, duration, functionCallerLineNo);
+                        // Both the longest-calls list and the frequent-calls totals use the raw
+                        // tick duration; conversion to milliseconds or seconds happens when the
+                        // reports are built.
+                        LongestCallsUpdateListOnExit(eventData, duration, functionCallerLineNo);
                         FrequentCallsUpdateOnExit(functionName, duration);
 
                         stack.Pop();
@@ -347,7 +337,7 @@ namespace FDMon.Controllers
         /// heap compaction so the memory used by large traces can be reclaimed.
         /// </summary>
         public void ClearAll()
-       {
+        {
             FlushDataStructures();
 
             FreqProcDriverCallsModel.FrequentProcessDriverCalls = null;
@@ -358,7 +348,6 @@ namespace FDMon.Controllers
             FrequentCallsModel.FrequentCalls = null;
             FrequentDriverMessagesModel.FrequentDriverMessages = null;
 
-            EnvironmentInfoModel.RegKeys = null;
             EnvironmentInfoModel.RegKeys = null;
             EnvironmentInfoModel.LogFileDetails = null;
             EnvironmentInfoModel.LoggingInfo = null;
@@ -434,36 +423,35 @@ namespace FDMon.Controllers
 
         private void SetIncompleteCalls()
         {
-            var listInCompleteCalls = new List<IncompleteCallsViewModel>();
+            var listIncompleteCalls = new List<IncompleteCallsViewModel>();
 
-            foreach (var stk in IncompleteCalls)
+            foreach (var threadCalls in IncompleteCalls)
             {
                 // Popping drains the stacks. A second call without a new GenerateReports run
                 // therefore produces an empty list. Within a thread, calls are listed innermost
                 // first.
-                while (stk.Value.Count > 0)
+                while (threadCalls.Value.Count > 0)
                 {
-                    var myData = stk.Value.Pop();
+                    var call = threadCalls.Value.Pop();
 
-                    listInCompleteCalls.Add(new IncompleteCallsViewModel
+                    listIncompleteCalls.Add(new IncompleteCallsViewModel
                     {
-                        Function = myData.Function,
-                        ThreadId = myData.Tid,
-                        Detail = myData.Detail,
-                        TimeStamp = myData.TimeStamp,
-                        Level = myData.Level
+                        Function = call.Function,
+                        ThreadId = call.Tid,
+                        Detail = call.Detail,
+                        TimeStamp = call.TimeStamp,
+                        Level = call.Level
                     });
                 }
             }
 
-            IncompleteCallsModel.IncompleteCalls = listInCompleteCalls;
+            IncompleteCallsModel.IncompleteCalls = listIncompleteCalls;
         }
 
         private void SetNoisiestTraceLines()
         {
             // The percentage is taken against every event in the input, including event ids the
             // switch ignores. With 200 events, a line seen 50 times shows 25 percent.
-            var eventsInLog = EventCount;
             var noisiestTraceLines = (from function in                            
                                NoisiestTraceLines
                                orderby function.Value descending
@@ -471,7 +459,7 @@ namespace FDMon.Controllers
                                {
                                    Function = function.Key,
                                    TimesCalled = function.Value,
-                                   Percentage = EventStatsHelper.GetPercentage(function.Value, eventsInLog) 
+                                   Percentage = EventStatsHelper.GetPercentage(function.Value, EventCount) 
                                }).Take(50).ToList();
 
             NoisiestTraceLinesModel.NoisiestTraceLines = noisiestTraceLines;
@@ -527,17 +515,17 @@ namespace FDMon.Controllers
                 var splitDetail = detail.Split(new[] { '[', ']', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // The state is the text after the first occurrence of "is" in the whole detail.
                 // That occurrence may sit inside another word; without one the state is null.
-                var thirdvalue = detail.Split(new [] {"is"}, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(1);
+                var state = detail.Split(new [] {"is"}, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(1);
 
                 if (splitDetail.Length >= 8)
                 {
-                    tup = new Tuple<string, int, string>(splitDetail[1], int.Parse(splitDetail[3]), thirdvalue);
+                    tup = new Tuple<string, int, string>(splitDetail[1], int.Parse(splitDetail[3]), state);
                 }
 
                 return tup;
             }
 
-            Tuple<string, string> GetsettingValuePair(string detail)
+            Tuple<string, string> GetSettingValuePair(string detail)
             {
                 var tup = new Tuple<string, string>(string.Empty, string.Empty);
                 var splitDetail = detail.Split(new[] { '[', ']' },
@@ -555,30 +543,30 @@ namespace FDMon.Controllers
 
             string GetEndpointDetailsFromLogLine(string logLine)
             {
-                var windowVersion = string.Empty;
+                var endpointDetail = string.Empty;
                 // Colons are separators too. Two parts are read as a Windows version line and
                 // three parts as an uptime line, whose last two parts are joined by a space. Any
                 // other shape returns an empty string.
-                var splitlogLine = logLine.Split(new[] { '[', ']', ':' }, StringSplitOptions.RemoveEmptyEntries);
+                var splitLogLine = logLine.Split(new[] { '[', ']', ':' }, StringSplitOptions.RemoveEmptyEntries);
 
-                var isOsVersionPattern = splitlogLine.Length == 2;
-                var isUptimePattern = splitlogLine.Length == 3;
+                var isOsVersionPattern = splitLogLine.Length == 2;
+                var isUptimePattern = splitLogLine.Length == 3;
 
                 if (isOsVersionPattern)
                 {
-                    windowVersion = OsHelpers.GetWindowsBuild(splitlogLine[1]);
+                    endpointDetail = OsHelpers.GetWindowsBuild(splitLogLine[1]);
                 }
                 else if (isUptimePattern)
                 {
-                    windowVersion = $"{splitlogLine[1]} {splitlogLine[2]}";
+                    endpointDetail = $"{splitLogLine[1]} {splitLogLine[2]}";
                 }
 
-                return windowVersion;
+                return endpointDetail;
             }
 
-            var noidupRegKeysTraceDiags = new List<TraceDiagnosticViewModel>();
+            var regKeysTraceDiags = new List<TraceDiagnosticViewModel>();
             var queueTraceDiags = new List<QueueDiagnosticViewModel>();
-            var noidupUserInfoTraceDiags = new List<TraceDiagnosticViewModel>();
+            var userInfoTraceDiags = new List<TraceDiagnosticViewModel>();
             var endpointDetails = new List<EndpointDetailsViewModel>();
 
             if (TraceDiagnostics.Any())
@@ -594,13 +582,13 @@ namespace FDMon.Controllers
                         // A new row is added only when the value differs from the last row
                         // recorded for the same key, so repeats of that value are dropped while
                         // changes, and a return to an earlier value, keep their time.
-                        if (noidupRegKeysTraceDiags.Exists(x => x.Info == regKey))
+                        if (regKeysTraceDiags.Exists(x => x.Info == regKey))
                         {
-                            var lastItem = noidupRegKeysTraceDiags.Where(x => x.Info == regKey).Select(x => x).LastOrDefault();
+                            var lastItem = regKeysTraceDiags.Where(x => x.Info == regKey).LastOrDefault();
 
                             if (lastItem?.Value != value)
                             {
-                                noidupRegKeysTraceDiags.Add(new TraceDiagnosticViewModel()
+                                regKeysTraceDiags.Add(new TraceDiagnosticViewModel()
                                 {
                                     Info = regKey,
                                     Value = value,
@@ -610,7 +598,7 @@ namespace FDMon.Controllers
                         }
                         else
                         {
-                            noidupRegKeysTraceDiags.Add(new TraceDiagnosticViewModel()
+                            regKeysTraceDiags.Add(new TraceDiagnosticViewModel()
                             {
                                 Info = regKey,
                                 Value = value,
@@ -632,19 +620,19 @@ namespace FDMon.Controllers
                     }
                     else if (trace.Function.StartsWith("CUser") && !trace.Detail.StartsWith("-----"))
                     {
-                        var keyValuePair = GetsettingValuePair(trace.Detail);
+                        var keyValuePair = GetSettingValuePair(trace.Detail);
                         var setting = keyValuePair.Item1;
                         var value = keyValuePair.Item2;
 
                         // User settings are deduplicated the same way as registry keys, by
                         // comparing with the last row recorded for the setting.
-                        if (noidupUserInfoTraceDiags.Exists(x => x.Info == setting))
+                        if (userInfoTraceDiags.Exists(x => x.Info == setting))
                         {
-                            var lastItem = noidupUserInfoTraceDiags.Where(x => x.Info == setting).Select(x => x).LastOrDefault();
+                            var lastItem = userInfoTraceDiags.Where(x => x.Info == setting).LastOrDefault();
 
                             if (lastItem?.Value != value)
                             {
-                                noidupUserInfoTraceDiags.Add(new TraceDiagnosticViewModel()
+                                userInfoTraceDiags.Add(new TraceDiagnosticViewModel()
                                 {
                                     Info = setting,
                                     Value = value,
@@ -654,7 +642,7 @@ namespace FDMon.Controllers
                         }
                         else
                         {
-                            noidupUserInfoTraceDiags.Add(new TraceDiagnosticViewModel()
+                            userInfoTraceDiags.Add(new TraceDiagnosticViewModel()
                             {
                                 Info = setting,
                                 Value = value,
@@ -669,21 +657,21 @@ namespace FDMon.Controllers
                 // file only.
                 if (FilePaths.Any())
                 {
-                    var cpu = GetEndpointDetailsFromEtl();
+                    var endpoint = GetEndpointDetailsFromEtl();
 
-                    cpu.OsBuild = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("windows version"))?.Detail ?? string.Empty);
-                    cpu.Uptime = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("uptime"))?.Detail ?? string.Empty);
+                    endpoint.OsBuild = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("windows version"))?.Detail ?? string.Empty);
+                    endpoint.Uptime = GetEndpointDetailsFromLogLine(TraceDiagnostics.FirstOrDefault(e => e.Detail.ToLower().Contains("uptime"))?.Detail ?? string.Empty);
 
-                    endpointDetails.Add(cpu);
+                    endpointDetails.Add(endpoint);
                     // Files whose session end time is not later than their start time are left out
                     // of the log file list.
                     EnvironmentInfoModel.LogFileDetails = GetLogFileDetailsFromEtl().Where(f => f.EndTime > f.StartTime).ToList();
                 }
             }
 
-            EnvironmentInfoModel.RegKeys = noidupRegKeysTraceDiags;
+            EnvironmentInfoModel.RegKeys = regKeysTraceDiags;
             EnvironmentInfoModel.Queues = queueTraceDiags;
-            EnvironmentInfoModel.UserInfo = noidupUserInfoTraceDiags;
+            EnvironmentInfoModel.UserInfo = userInfoTraceDiags;
             EnvironmentInfoModel.LoggingInfo = endpointDetails;
         }
 

@@ -61,7 +61,7 @@ namespace FDMon.Helpers
             return functionName.Equals("CDriverHandler::ProcessDriverMessage");
         }
 
-        public static bool IsCallingAprocess(string detail)
+        public static bool IsCallingAProcess(string detail)
         {
             return detail.Contains(".exe");
         }

@@ -11,7 +11,7 @@ namespace FDMon.Tests
         {
             Assert.True(EventStatsHelper.IsDriverCall("CDriverHandler::ProcessDriverMessage"));
             Assert.False(EventStatsHelper.IsDriverCall("cdriverhandler::processdrivermessage"));
-            Assert.True(EventStatsHelper.IsCallingAprocess(@"[C:\Windows\explorer.exe]"));
+            Assert.True(EventStatsHelper.IsCallingAProcess(@"[C:\Windows\explorer.exe]"));
             var parts = new[] { "Process", "explorer.exe", "sent", "REQUEST_OPEN", "REQUEST_CLOSE" };
             Assert.Equal("REQUEST_OPEN", EventStatsHelper.GetDriverMessage(parts));
             Assert.Equal("explorer.exe", EventStatsHelper.GetProcessName(parts));
