@@ -43,8 +43,7 @@ namespace FDMon.Controllers
                     return;
                 }
 
-                var fileExists = File.Exists(dialog.FileName);
-                if (fileExists)
+                if (File.Exists(dialog.FileName))
                 {
                     // Warn only when the chosen file already has lines; an empty existing file is
                     // appended to without notice.

@@ -102,7 +102,7 @@ namespace FDMon.Controllers
         {
 
 
-            var parseSuceeded = true;
+            var parseSucceeded = true;
             using (var source = new Microsoft.Diagnostics.Tracing.ETWTraceEventSource(RawLogModel.FilePaths))
             {
                 var fileCount = Resources.SingleFile;
@@ -149,7 +149,7 @@ namespace FDMon.Controllers
                     {
                         _worker.ReportProgress(0, Resources.Canceled_by_user);
                         _doWorkArgs.Cancel = true;
-                        parseSuceeded = false;
+                        parseSucceeded = false;
                         // Stops the source so Process returns early instead of reading the rest of
                         // the files.
                         source.StopProcessing();
@@ -162,12 +162,12 @@ namespace FDMon.Controllers
                 }
                 catch (OutOfMemoryException)
                 {
-                    parseSuceeded = false;
+                    parseSucceeded = false;
                 }
-                catch (Exception unitialized)
+                catch (Exception exception)
                 {
-                    parseSuceeded = false;
-                    XtraMessageBox.Show(unitialized.StackTrace, unitialized.Message, MessageBoxButtons.OK);
+                    parseSucceeded = false;
+                    XtraMessageBox.Show(exception.StackTrace, exception.Message, MessageBoxButtons.OK);
                 }
                 finally
                 {
@@ -178,13 +178,13 @@ namespace FDMon.Controllers
                     // are generated.
                     if (buffer.Count == 0)
                     {
-                        parseSuceeded = false;
+                        parseSucceeded = false;
                     }
 
-                    if (parseSuceeded)
+                    if (parseSucceeded)
                     {
                         _worker.ReportProgress(60, $"{buffer.Count} {Resources.log_lines_extracted}");
-                        GetMyEvents(buffer);
+                        FillDerivedFields(buffer);
 
                         // Timing can be cancelled midway, which would leave partly filled entries;
                         // those are discarded.
@@ -197,7 +197,7 @@ namespace FDMon.Controllers
                         else
                         {
                             _worker.ReportProgress(0, Resources.Canceled_by_user);
-                            parseSuceeded = false;
+                            parseSucceeded = false;
                             buffer = null;
                             ClearLargeObjectsFromMemory();
                         }
@@ -220,14 +220,14 @@ namespace FDMon.Controllers
 
             }
 
-            return parseSuceeded;
+            return parseSucceeded;
         }
 
         /// <summary>
         /// Fills derived timing fields in file order. Example: stamps 10:00:00.000 and 10:00:00.250
         /// give 0 and 250 ms from the first event.
         /// </summary>
-        void GetMyEvents(IList<IMyEvent> buffer)
+        void FillDerivedFields(IList<IMyEvent> buffer)
         {
             var count = 1;
             // First throws on an empty list; the caller only runs this when the buffer has
@@ -242,7 +242,6 @@ namespace FDMon.Controllers
                 {
                     e.MsFromFirstEvent = EventStatsHelper.GetMsFromFirstEvent(e.TimeStamp, first);
                     e.MsFromPreviousEvent = EventStatsHelper.GetMsFromPreviousEvent(previous, e.TimeStamp, first);
-                    e.TimeStampRelativeMSec = e.TimeStampRelativeMSec;
                     e.Level = EventStatsHelper.TranslateLevel(e.BufferLevel);
                     // Sequence numbers start at 1 and follow buffer order.
                     e.LineSequence = count++;
