@@ -24,9 +24,8 @@ namespace FDMon
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
            
-            var context = new WindowsFormsSynchronizationContext();
             // Lets async operations post their completions back to the UI thread.
-            AsyncOperationManager.SynchronizationContext = context;
+            AsyncOperationManager.SynchronizationContext = new WindowsFormsSynchronizationContext();
          
             Application.Run(new FrmMain());
         }

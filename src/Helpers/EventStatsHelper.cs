@@ -39,7 +39,7 @@ namespace FDMon.Helpers
         /// </summary>
         public static decimal GetPercentage(int timesCalled, int totalEvents)
         {
-            return Math.Round(((decimal) timesCalled / (decimal) totalEvents) * 100, 2);
+            return Math.Round(((decimal) timesCalled / totalEvents) * 100, 2);
         }
 
         /// <summary>
@@ -72,14 +72,12 @@ namespace FDMon.Helpers
         public static string GetDriverMessage(string[] detailComponents)
         {
             return detailComponents.Where(x => x.StartsWith("REQUEST"))
-                .Select(x => x)
                 .FirstOrDefault();
         }
 
         public static string GetProcessName(string[] detailComponents)
         {
             return detailComponents.Where(x => x.Contains(".exe"))
-                .Select(x => x)
                 .FirstOrDefault();
         }
 
@@ -97,11 +95,11 @@ namespace FDMon.Helpers
             return (timeStamp == first) ? 0 : Math.Round((timeStamp - first).TotalMilliseconds, 3);
         }
 
-        public static string TranslateLevel(TraceEventLevel argLevel)
+        public static string TranslateLevel(TraceEventLevel level)
         {
             // Only Error and Warning map to distinct codes; all other levels, including Critical,
             // give "L4".
-            switch (argLevel)
+            switch (level)
             {
                 case TraceEventLevel.Always:
                 case TraceEventLevel.Critical:

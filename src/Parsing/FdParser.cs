@@ -225,12 +225,12 @@ namespace FDMon.Parsing
             opcode, opcodeName, providerGuid, providerName)
         {
             // The target may be null for templates built only for enumeration.
-            MTarget = target;
+            _target = target;
         }
 
         protected override void Dispatch()
         {
-            MTarget(this);
+            _target(this);
         }
 
         /// <summary>
@@ -244,11 +244,11 @@ namespace FDMon.Parsing
         {
             get
             {
-                return MTarget;
+                return _target;
             }
             set
             {
-                MTarget = (Action<LogTrace>)value;
+                _target = (Action<LogTrace>)value;
             }
         }
 
@@ -316,6 +316,6 @@ namespace FDMon.Parsing
 
         public string Detail => GetUTF8StringAt(SkipUTF8String(SkipUTF8String(SkipUTF8String(0) + 4) + 4));
 
-        private event Action<LogTrace> MTarget;
+        private event Action<LogTrace> _target;
     }
 }

@@ -11,16 +11,16 @@ namespace FDMon.Helpers
         /// Takes a pointer size in bytes, so 4 gives "x32" and 8 gives "x64"; any other size is
         /// reported as the raw number.
         /// </summary>
-        public static string GetCpuArchitecture(int pointer)
+        public static string GetCpuArchitecture(int pointerSize)
         {
-            switch (pointer)
+            switch (pointerSize)
             {
                 case 4:
                     return "x32";
                 case 8:
                     return "x64";
                 default:
-                    return "Pointer: " + pointer;
+                    return "Pointer: " + pointerSize;
             }
         }
     }
